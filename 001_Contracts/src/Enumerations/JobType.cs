@@ -1,0 +1,11 @@
+namespace Contracts.Enumerations
+{
+    /// <summary>
+    /// Stored by ordinal, so add new members at the end only.
+    /// </summary>
+    public enum JobType
+    {
+        CargoWeighed,
+        WeighBridge
+    }
+}

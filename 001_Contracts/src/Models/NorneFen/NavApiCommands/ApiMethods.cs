@@ -1,0 +1,10 @@
+namespace Contracts.Models.NorneFen.NavApiCommands
+{
+    public class ApiMethods
+    {
+        /// <summary>
+        /// Case-sensitive method name in the ERP API.
+        /// </summary>
+        public const string TRANSPORTBOOKINGS = "transportBookings";   
+    }
+}

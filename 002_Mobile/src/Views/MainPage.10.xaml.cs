@@ -1,0 +1,11 @@
+using Common.ViewModels;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace Mobile.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class MainPage : TabbedPage, IView, IHasUIExtensions
+    {
+    }
+}

@@ -1,0 +1,10 @@
+namespace Common.Commands
+{
+    public class DeleteByIdCommand<TModel, TIdentity> : DeleteByIdCommand<TIdentity>
+    {
+        /// <summary>
+        /// Starts at zero.
+        /// </summary>
+        public decimal WeightRequired { get; set; } = 0;
+    }
+}

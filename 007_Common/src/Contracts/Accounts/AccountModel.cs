@@ -1,0 +1,8 @@
+using Common.Data;
+
+namespace Common.Contracts.Accounts
+{
+    public class AccountModel
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace Common.Contracts.Accounts
+{
+    public class CurrentAccountQuery
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using Common.Data;
+
+namespace Common.Contracts.Commands
+{
+    public class RestCommandDeleteCommand : IdentityModel<object>
+    {
+    }
+}
