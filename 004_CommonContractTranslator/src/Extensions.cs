@@ -82,6 +82,16 @@ namespace Common.ContractTranslator
             return JsonConvert.DeserializeObject<T>(sb.ToString());
         }
 
+        /// <summary>
+        /// List form of Dynamic_T: maps each element of an array or sequence with the same map.
+        /// </summary>
+        public static IEnumerable<T> Dynamic_IEnumerable<T>(this Object instance, IDictionary<String, String> map)
+        {
+            var items = instance as System.Collections.IEnumerable ?? JArray.FromObject(instance);
+
+            return items.Cast<Object>().Select(item => item.Dynamic_T<T>(map)).ToList();
+        }
+
         public static Object T_Dynamic<T>(this T instance, IDictionary<String, String> map)
         {
             var reverseMap = new Dictionary<string, string>();
@@ -97,6 +107,20 @@ namespace Common.ContractTranslator
             // No target type is given, so the result is a JToken, normally a JObject.
             return JsonConvert.DeserializeObject(sb.ToString());
         }
+    }
+
+    /// <summary>
+    /// Marks a property that the translator copies by reference rather than deeply.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Property)]
+    public class ShallowCloneAttribute : Attribute
+    {
+        public ShallowCloneAttribute(bool shallowClone)
+        {
+            ShallowClone = shallowClone;
+        }
+
+        public Boolean ShallowClone { get; }
     }
 
     public class PropertyInfoMap

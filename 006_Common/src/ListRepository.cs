@@ -43,6 +43,29 @@ namespace Common
         }
 
         /// <inheritdoc />
+        public void Remove(params T[] entities)
+        {
+            // A null array removes every item.
+            if (entities == null)
+            {
+                List.Clear();
+                return;
+            }
+
+            foreach (var item in entities)
+            {
+                List.RemoveAll(x => Equals(x, item));
+            }
+        }
+
+        /// <inheritdoc />
+        public Task RemoveAsync(params T[] entities)
+        {
+            Remove(entities);
+            return Task.CompletedTask;
+        }
+
+        /// <inheritdoc />
         public IEnumerable<T> GetList(Func<IQueryable<T>, IQueryable<T>> criteria)
         {
             // With null criteria the live List itself is returned, so the caller sees later

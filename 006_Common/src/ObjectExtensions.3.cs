@@ -173,7 +173,7 @@ namespace Common
                 return true;
             }
 
-            Type[] parentTypes = value.GetType().GetParentTypes();
+            Type[] parentTypes = value.GetType().GetParentTypes().ToArray();
 
             foreach (Type type in parentTypes)
             {

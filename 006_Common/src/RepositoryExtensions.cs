@@ -6,6 +6,7 @@ using Common.Collections;
 using Common.Data;
 using Common.Queries;
 using LinqKit;
+using LinqKit.Core;
 
 namespace Common
 {

@@ -343,16 +343,6 @@ namespace Common {
             return s ?? string.Empty;
         }
         /// <summary>
-        /// Any default value counts as missing, so 0, false and null are all replaced by
-        /// defaultValue.
-        /// </summary>
-        public static T ValueOrDefault<T>(this T s, T defaultValue) {
-            if (!object.Equals(default(T),s)) {
-                return s;
-            }
-            return defaultValue;
-        }
-        /// <summary>
         /// Null, whitespace and any conversion failure all yield null rather than throwing.
         /// </summary>
         public static T? ToNullable<T>(this string s) where T: struct

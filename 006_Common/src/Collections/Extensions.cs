@@ -1,6 +1,7 @@
 using Common.Data;
 using Common.Queries;
 using LinqKit;
+using LinqKit.Core;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -779,9 +780,9 @@ namespace Common.Collections
             where T : class, IUniqueIdentityModel
         {
             // The cast to object selects the object overload rather than this one.
-            if (query.As<object>().String.IsGuid())
+            if (FetchByIdQueryExtensions.As<object>(query).String.IsGuid())
             {
-                return source.GetByIdentifier((object)query.As<object>().Guid);
+                return source.GetByIdentifier((object)FetchByIdQueryExtensions.As<object>(query).Guid);
             }
             return source.GetById(query.Id);
         }
@@ -800,10 +801,10 @@ namespace Common.Collections
             System.Linq.Expressions.Expression<Func<TSource, TDestination>> projection)
             where TSource : class, IUniqueIdentityModel
         {
-            if (query.As<object>().String.IsGuid())
+            if (FetchByIdQueryExtensions.As<object>(query).String.IsGuid())
             {
                 // The cast to object selects the object overload rather than this one.
-                return source.GetByIdentifier((object)query.As<object>().Guid, projection);
+                return source.GetByIdentifier((object)FetchByIdQueryExtensions.As<object>(query).Guid, projection);
             }
             return source.GetById(query.Id, projection);
         }

@@ -1,6 +1,7 @@
 namespace Common.Collections
 {
     using LinqKit;
+    using LinqKit.Core;
     using System;
     using System.Collections.Generic;
     using System.Linq;

@@ -1,4 +1,5 @@
 using System.Threading.Tasks;
+using Common.Validation;
 
 namespace Common.Commands
 {
@@ -13,5 +14,12 @@ namespace Common.Commands
 	public interface ICommandHandlerAsync<in T, TResponse>
 	{
 		Task<TResponse> ExecuteAsync(T command);
+	}
+
+	/// <summary>
+	/// A handler that also validates the commands it executes.
+	/// </summary>
+	public interface ICommandAndValidationHandlerAsync<in T> : ICommandHandlerAsync<T>, IValidatorAsync<T>
+	{
 	}
 }

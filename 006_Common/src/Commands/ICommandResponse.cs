@@ -6,7 +6,7 @@ namespace Common.Commands
 	/// <summary>
 	/// Success sits alongside the validation results that produced it.
 	/// </summary>
-	public interface ICommandResponse
+	public interface ICommandResponse : IEnumerable<IValidationResult>
 	{
 		IEnumerable<IValidationResult> Validation { get; }
 		bool Success { get; }

@@ -1,7 +1,6 @@
 namespace Common.Data
 {
     using Common.Collections;
-    using Common.Linq.Expressions;
     using System;
     using System.Collections.Generic;
     using System.Linq;
