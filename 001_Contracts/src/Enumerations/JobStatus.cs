@@ -10,6 +10,7 @@ namespace Contracts.Enumerations
         InProgress,
         Completed,
         Rejected,
-        Cancelled
+        Cancelled,
+        Submitted
     }
 }

@@ -197,7 +197,7 @@ namespace Mobile.ViewModels
             firstStepTimeStamp = step.CompletedDate;
 
           // arrived at terminal
-          if (step.Type == JobStepType.ContainerArrivedAtTerminal && step.CompletedDate.HasValue)
+          if (step.Type == JobStepType.ArrivedAtTerminal && step.CompletedDate.HasValue)
             ArrivedAtTerminal = step.CompletedDate.Value.ToLocalTime();
 
           // seal locked

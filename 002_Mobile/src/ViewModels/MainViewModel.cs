@@ -89,7 +89,7 @@ namespace Mobile.ViewModels
                 // Only the date part of PackDate is compared. For example, a pending job packed at
                 // 08:00 on the 3rd clashes with an accepted job packed at 17:00 on the 3rd, but
                 // not with one on the 4th.
-                activeJobs.Where(j => j.Status == JobStatus.Pending
+                activeJobs.Where(j => j.Status == JobStatus.New
                                     && scheduledJobs.Any(x => x.PackDate.Date == j.PackDate.Date))
                           .ForEach(j =>
                            {
@@ -107,7 +107,7 @@ namespace Mobile.ViewModels
 
                 // NewJobs and RejectedJobs are built after the flags are set, so the bound lists
                 // already carry the current conflict state.
-                NewJobs = activeJobs.Where(j => j.Status == JobStatus.Pending)
+                NewJobs = activeJobs.Where(j => j.Status == JobStatus.New)
                                     .OrderBy(x => x.PackDate)
                                     .ToList();
                 RejectedJobs = activeJobs.Where(j => j.Status == JobStatus.Rejected)
@@ -471,7 +471,7 @@ namespace Mobile.ViewModels
 
                 if (canReset)
                 {
-                    await DispatchJobSaveCommand(InProgressJob, j => JobSaveCommand_UpdateStatus(j, JobStatus.Pending)
+                    await DispatchJobSaveCommand(InProgressJob, j => JobSaveCommand_UpdateStatus(j, JobStatus.New)
                                                , successCallback: () =>
                                                  {
                                                      Jobs.Update(InProgressJob);
@@ -484,7 +484,7 @@ namespace Mobile.ViewModels
                                                      }
                                                      else
                                                      {
-                                                         GoToTab(JobStatus.Pending);
+                                                         GoToTab(JobStatus.New);
                                                      }
                                                  });
                 }
@@ -492,14 +492,14 @@ namespace Mobile.ViewModels
         }
 
         private async void CancelAcceptedJob(JobModel job)
-            => await DispatchJobSaveCommand(job, j => JobSaveCommand_UpdateStatus(j, JobStatus.Pending)
+            => await DispatchJobSaveCommand(job, j => JobSaveCommand_UpdateStatus(j, JobStatus.New)
                                           , successCallback: () =>
                                             {
                                                 Jobs.Update(job);
 
                                                 if(!AcceptedJobs.Any())
                                                 {
-                                                    GoToTab(JobStatus.Pending);
+                                                    GoToTab(JobStatus.New);
                                                 }
                                             });
 
@@ -540,7 +540,7 @@ namespace Mobile.ViewModels
                         parentTabIndex = 0;
                         childTabIndex = 1;
                         break;
-                    case JobStatus.Pending:
+                    case JobStatus.New:
                         parentTabIndex = 0;
                         childTabIndex = 0;
                         break;

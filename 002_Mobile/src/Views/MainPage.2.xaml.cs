@@ -8,14 +8,8 @@ namespace Mobile.Views
 {
     [ExcludeFromCodeCoverage]
     [SuppressMessage("Microsoft.StyleCop.CSharp.ReadabilityRules", "SA1122:Use string.Empty for empty strings", Justification = "Using \"\" too many times.")]
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class MainPage : TabbedPage, IView, IHasUIExtensions
     {
-        public MainPage()
-        {
-            InitializeComponent();
-        }
-
         /// <summary>
         /// Resources must be assigned before anything else, because every later lookup such as
         /// Resources["BooleanInverter"] or Resources["JobDataTemplate"] indexes this dictionary and
@@ -24,10 +18,8 @@ namespace Mobile.Views
         /// shows. For example, HasUnsyncedItems = true shows the red sync icon and hides the black
         /// one.
         /// </summary>
-        private void InitializeComponent()
+        private void BuildTabs()
         {
-            this.Resources = CreateResources();
-
             this.Title = "AlbeRa";
 
             var booleanInverter = (IValueConverter)Resources["BooleanInverter"];
@@ -57,9 +49,9 @@ namespace Mobile.Views
             ToolbarItems.Add(unsyncedToolbarItem);
 
             var newAndAcceptedPage = GetNewAndAcceptedPage();
-            this.Children.Add(newAndAcceptedPage);
+            this.Children.Insert(0, newAndAcceptedPage);
             var inProgressPage = GetInProgressPage();
-            this.Children.Add(inProgressPage);
+            this.Children.Insert(1, inProgressPage);
             var completedAndRejectedPage = GetCompletedAndRejectedPage();
             this.Children.Add(completedAndRejectedPage);
         }

@@ -5,14 +5,13 @@ using Xamarin.Forms.Xaml;
 
 namespace Mobile.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class MainPage : TabbedPage, Common.ViewModels.IView, Common.ViewModels.IHasUIExtensions
+    public partial class MainPage : TabbedPage, global::Common.ViewModels.IView, global::Common.ViewModels.IHasUIExtensions
     {
         /// <summary>
         /// Explicit implementation forwards the interface's Appearing to the page's own event, so
         /// view logic subscribes without a separate event or raise call.
         /// </summary>
-        event EventHandler Common.ViewModels.IView.Appearing
+        event EventHandler global::Common.ViewModels.IView.Appearing
         {
             add { base.Appearing += value; }
             remove { base.Appearing -= value; }
@@ -22,7 +21,7 @@ namespace Mobile.Views
         /// Disappearing forwards the same way; removing a handler here detaches it from the page
         /// event.
         /// </summary>
-        event EventHandler Common.ViewModels.IView.Disappearing
+        event EventHandler global::Common.ViewModels.IView.Disappearing
         {
             add { base.Disappearing += value; }
             remove { base.Disappearing -= value; }

@@ -1,19 +1,15 @@
 using Mobile.Services;
 using Mobile.ViewModels;
 using Common.ViewModels;
-using Common.ExtensionMethods;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Xamarin.Essentials;
 using Common.Services;
-using Contracts.Calendar;
 using Contracts.Models.Mobile;
 using Common.Converters;
-using Shiny;
 
 namespace Mobile.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class MainPage : TabbedPage, IView, IHasUIExtensions
     {
         private ControlTemplate CreateOfferedJobActionsTemplate()

@@ -5,8 +5,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Mobile.Views
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
-
 	public partial class MainPage : TabbedPage, IView, IHasUIExtensions
 	{
 		/// <summary>

@@ -1,13 +1,10 @@
-using Common.Models.Container;
 using Common.ViewModels;
-using Common.Xamarin.Services.Navigation;
 using Mobile.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace Mobile.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class MainPage : TabbedPage, IView, IHasUIExtensions
     {
         #region Properties (Public)

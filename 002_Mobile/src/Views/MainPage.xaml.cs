@@ -6,15 +6,19 @@ using Xamarin.Forms.Xaml;
 
 namespace Mobile.Views
 {
-    [XamlFilePath("Views/MainPage.xaml")]
+    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class MainPage : TabbedPage, IView, IHasUIExtensions
     {
         public MainPage()
         {
+            // The XAML uses the code-built resources, so they are set first.
+            Resources = CreateResources();
             InitializeComponent();
             // InitializeComponent must run first so the XAML-built tabs exist before the view
             // model receives this page.
-            BindingContext = new MainViewModel(this);
+            BuildTabs();
+            MainViewModel = new MainViewModel(this);
+            BindingContext = MainViewModel;
         }
 
         protected override void OnAppearing()

@@ -17,6 +17,9 @@ namespace Contracts.Enumerations.Mobile
         ArrivedAtTerminal,
         ContainerOffloaded,
         ContainerCapture,
-        WeightCapture
+        WeightCapture,
+        LoadSeal,
+        BeginPackingContainer,
+        ContainerSealLocked
     }
 }

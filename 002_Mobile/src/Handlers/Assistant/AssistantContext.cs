@@ -10,6 +10,7 @@ using Mobile.Services;
 using Shiny.Locations;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Runtime.CompilerServices;
 
 namespace Mobile.Handlers.Assistant
@@ -20,6 +21,24 @@ namespace Mobile.Handlers.Assistant
     /// </summary>
     public class AssistantContext
     {
+        /// <summary>
+        /// The destination is the first step not yet completed, in order; the source is the last
+        /// completed one.
+        /// </summary>
+        public AssistantContext(JobModel job, Position currentPosition, Tuple<DateTimeOffset, Position> previousPosition)
+        {
+            Id = Guid.NewGuid().ToString();
+            At = DateTimeOffset.Now;
+            Job = job;
+            CurrentPosition = currentPosition;
+            PreviousPosition = previousPosition;
+            State = new Dictionary<string, string>();
+
+            var steps = job.GetJobSteps().OrderBy(x => x.Order).ToList();
+            DestinationStep = AssistantJobStep.FromJobStep(steps.FirstOrDefault(x => !x.Completed));
+            SourceStep = AssistantJobStep.FromJobStep(steps.LastOrDefault(x => x.Completed));
+        }
+
         public string Id { get; }
         public DateTimeOffset At { get; set; }
 

@@ -30,7 +30,7 @@ namespace Mobile.Handlers.Assistant.StepAutomation.StepNotifers
                 return false;
             }
 
-            if (context.DestinationStep.JobStep.Type != JobStepType.CargoFull)
+            if (context.DestinationStep.JobStep.Type != JobStepType.ContainerOffloaded)
             {
                 return false;
             }

@@ -1,0 +1,85 @@
+// Stand-in for the phone behind Xamarin.Essentials 1.8.1: the device state that the console start and tests control.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Xamarin.Essentials.Stub
+{
+    /// <summary>
+    /// The phone's state: network, permission answers, location and clipboard.
+    /// </summary>
+    public static class DeviceState
+    {
+        private static readonly Dictionary<Type, PermissionStatus> Answers = new Dictionary<Type, PermissionStatus>();
+
+        /// <summary>The network reachable now; Internet over WiFi unless switched.</summary>
+        public static NetworkAccess NetworkAccess { get; private set; } = NetworkAccess.Internet;
+
+        /// <summary>The connections the phone has now.</summary>
+        public static IEnumerable<ConnectionProfile> ConnectionProfiles { get; private set; } = new[] { ConnectionProfile.WiFi };
+
+        /// <summary>Where the phone is; null until set.</summary>
+        public static Location Location { get; set; }
+
+        /// <summary>Whether location services are on; when off no location is given.</summary>
+        public static bool LocationOn { get; set; } = true;
+
+        /// <summary>The text last copied to the clipboard.</summary>
+        public static string ClipboardText { get; internal set; }
+
+        /// <summary>
+        /// Switches the network and raises Connectivity.ConnectivityChanged if anything changed.
+        /// With no profiles given: WiFi when there is any network, none otherwise.
+        /// </summary>
+        public static void SetNetwork(NetworkAccess access, params ConnectionProfile[] profiles)
+        {
+            if (profiles.Length == 0 && access != NetworkAccess.None)
+            {
+                profiles = new[] { ConnectionProfile.WiFi };
+            }
+            if (access == NetworkAccess && profiles.SequenceEqual(ConnectionProfiles))
+            {
+                return;
+            }
+            NetworkAccess = access;
+            ConnectionProfiles = profiles;
+            Connectivity.OnChanged(new ConnectivityChangedEventArgs(access, profiles));
+        }
+
+        /// <summary>
+        /// The answer the user gives for a permission, and its status from then on (Granted unless set).
+        /// </summary>
+        public static void SetPermission<TPermission>(PermissionStatus status)
+            where TPermission : Permissions.BasePermission
+        {
+            lock (Answers)
+            {
+                Answers[typeof(TPermission)] = status;
+            }
+        }
+
+        internal static PermissionStatus GetPermission(Type permission)
+        {
+            lock (Answers)
+            {
+                return Answers.TryGetValue(permission, out var status) ? status : PermissionStatus.Granted;
+            }
+        }
+
+        /// <summary>
+        /// Back to the defaults: Internet over WiFi, every permission granted, no location, location on, empty clipboard.
+        /// Stored preferences and secure storage are kept.
+        /// </summary>
+        public static void Reset()
+        {
+            SetNetwork(NetworkAccess.Internet);
+            lock (Answers)
+            {
+                Answers.Clear();
+            }
+            Location = null;
+            LocationOn = true;
+            ClipboardText = null;
+        }
+    }
+}
