@@ -49,6 +49,11 @@ namespace Common
             return retVal ?? defaultInstance;
         }
 
+        /// <summary>
+        /// Without it, a call with only a type binds to the generic overload, which refuses a Type.
+        /// </summary>
+        public static object GetService(Type type) => GetService(type, null);
+
         public static object GetService(Type type, object defaultInstance = null)
         {
             IsResolverSet();

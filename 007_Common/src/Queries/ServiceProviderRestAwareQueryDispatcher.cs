@@ -7,7 +7,6 @@ namespace Common.Queries
     using System.Linq;
     using System.Collections.Generic;
     using System.Threading.Tasks;
-    using Types;
 
     /// <summary>
     /// Routes a query over REST when any registered API must handle it, otherwise to the inner

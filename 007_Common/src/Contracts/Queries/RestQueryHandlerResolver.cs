@@ -18,11 +18,11 @@ namespace Common.Contracts.Queries
                 // Any IQueryHandler or IQueryHandlerAsync request is answered with
                 // RestQueryHandlerAsync closed over the same generic arguments, so a local query
                 // handler is never resolved here.
-                return DependencyResolver.GetService(typeof(RestQueryHandlerAsync<,>).MakeGenericType(type.GenericTypeArguments));
+                return DependencyResolver.GetService(typeof(RestQueryHandlerAsync<,>).MakeGenericType(type.GenericTypeArguments), null);
             }
 
             // Non-handler types go straight to the shared resolver unchanged.
-            return DependencyResolver.GetService(type);
+            return DependencyResolver.GetService(type, null);
         }
 
         public System.Collections.Generic.IEnumerable<object> GetServices(Type type)

@@ -42,7 +42,7 @@ namespace Common.Handlers.Commands
             var exTypeIsMatch = ExceptionTypeHandlers.Keys.Intersect(exTypes.Select(et => et.type)).Any(exType => exTypes.Any(et => ExceptionTypeHandlers[exType](et.exception)));
 
             // The error text is always replaced, even when the count stays the same.
-            command.Error = ex.ToFriendlyString();
+            command.Error = ex.ToFriendlyString(Environment.NewLine);
             if (!exTypeIsMatch)
             {
                 command.ErrorCount = command.ErrorCount + 1;

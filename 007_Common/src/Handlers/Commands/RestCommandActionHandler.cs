@@ -1,7 +1,7 @@
 using Common.Cryptography;
 using Common.Commands;
 using Common.Contracts.Commands;
-using Valrelix.Common.Data;
+using Common.Data;
 using System.Linq;
 using System.Threading.Tasks;
 

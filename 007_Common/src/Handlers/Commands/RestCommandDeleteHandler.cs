@@ -1,7 +1,7 @@
 using Common.Commands;
 using Common.Contracts.Commands;
 using Common.Validation;
-using Valrelix.Common.Data;
+using Common.Data;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 

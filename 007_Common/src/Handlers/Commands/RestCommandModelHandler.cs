@@ -4,7 +4,7 @@ using ICommandHandlerAsync = Common.Commands.ICommandHandlerAsync<Common.Contrac
 using System.Threading.Tasks;
 using ICommandResponse = Common.Commands.ICommandResponse;
 using Common.Contracts.Commands;
-using IRepository = Valrelix.Common.IRepository<Common.Contracts.Commands.RestCommandModel>;
+using IRepository = Common.IRepository<Common.Contracts.Commands.RestCommandModel>;
 using Common.Validation;
 using System.Collections.Generic;
 using System.Linq;

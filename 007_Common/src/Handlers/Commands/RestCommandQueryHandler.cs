@@ -1,7 +1,7 @@
 using Common.Collections;
 using Common.Contracts.Commands;
 using Common.Queries;
-using Valrelix.Common;
+using Common;
 using System.Linq;
 using System.Threading.Tasks;
 

@@ -7,7 +7,7 @@ using Common.Events;
 using Common.Handlers.Sync;
 using Common.Services;
 using Common.Validation;
-using Valrelix.Common;
+using Common;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,6 +1,6 @@
 namespace Common.Handlers.Sync
 {
-    using Commands;
+    using Common.Commands;
     using Contracts.Commands;
     using Contracts.Sync;
     using Threading;

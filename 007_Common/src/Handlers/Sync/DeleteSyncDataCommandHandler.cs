@@ -1,6 +1,6 @@
 namespace Common.Handlers.Sync
 {
-    using Commands;
+    using Common.Commands;
     using Contracts.Connectivity;
     using Contracts.Sync;
     using Events;
@@ -32,7 +32,7 @@ namespace Common.Handlers.Sync
         private async Task DeleteForType(Type type)
         {
             var repoType = typeof(IRepository<>).MakeGenericType(type);
-            var repository = DependencyResolver.GetService(repoType);
+            var repository = DependencyResolver.GetService(repoType, null);
 
             // Resolved through reflection because the repository type is built at runtime; a null
             // argument is passed to RemoveAsync, and if the service cannot be resolved this
@@ -42,7 +42,7 @@ namespace Common.Handlers.Sync
             // Two events are raised: one built directly with an empty argument array and one from
             // ForType, so handlers of either form are notified.
             await _eventDispatcher.RaiseEventAsync(new SyncTypeDeleted(repoType, new object[0]));
-            await _eventDispatcher.RaiseEventAsync(SyncTypeDeleted.ForType(repoType));
+            await _eventDispatcher.RaiseEventAsync(SyncTypeDeleted.ForType(repoType, new object[0]));
 
             // Statuses are matched by the entity type's full name, not the repository type.
             var syncStatuses = (await _syncStatusRepository.GetListAsync())

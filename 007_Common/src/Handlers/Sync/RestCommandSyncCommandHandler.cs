@@ -1,7 +1,7 @@
 namespace Common.Handlers.Sync
 {
     using Collections;
-    using Commands;
+    using Common.Commands;
     using Contracts.Commands;
     using Common.Queries;
     using System;

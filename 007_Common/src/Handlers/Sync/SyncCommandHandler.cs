@@ -5,7 +5,7 @@ using Common.Contracts.Sync;
 using Common.Events;
 using Common.Queries;
 using Common.Services;
-using Valrelix.Common.Data;
+using Common.Data;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -143,7 +143,7 @@ namespace Common.Handlers.Sync
                 }
 
                 var repositoryItemType = typeof(IRepository<>).MakeGenericType(schedule.RepositoryType);
-                var repository = DependencyResolver.GetService(repositoryItemType);
+                var repository = DependencyResolver.GetService(repositoryItemType, null);
 
                 var syncStatus = await _queryDispatcher.DispatchAsync<SyncStatusQuery, SyncStatus>(new SyncStatusQuery { Type = schedule.RepositoryType });
                 if (command.Fresh)

@@ -1,6 +1,6 @@
 using Common.Queries;
 using System;
-using Valrelix.Common.Data;
+using Common.Data;
 using System.Threading.Tasks;
 using Common.Contracts.Sync;
 using System.Linq;

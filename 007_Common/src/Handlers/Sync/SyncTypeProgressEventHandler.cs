@@ -1,7 +1,7 @@
 using Common.Events;
 using System;
 using Common.Queries;
-using Valrelix.Common.Data;
+using Common.Data;
 using System.Threading.Tasks;
 using Common.Contracts.Sync;
 using System.Linq;
