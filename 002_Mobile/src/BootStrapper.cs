@@ -124,7 +124,7 @@ namespace Mobile
 
         public async Task HandleAsync(DeleteDataEvent raisedEvent)
         {
-            await this.DispatchCommandAsync(new Mobile.Contracts.Commands.DeleteLocalRepositoriesCommand());
+            await this.DispatchCommandAsync(new global::Contracts.Commands.DeleteLocalRepositoriesCommand());
         }
 
         public async Task HandleAsync(SignInEvent raisedEvent)

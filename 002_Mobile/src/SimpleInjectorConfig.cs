@@ -16,6 +16,7 @@ using Common.Logging;
 using Common.Push.RestServices;
 using Common.Queries;
 using Common.Services;
+using Common.Storage;
 using Common.Validation;
 using Common.ViewModels;
 using Common.Xamarin.Forms.Authentication.Handlers.Commands;
@@ -25,6 +26,7 @@ using IdentityModel.OidcClient;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using Mobile.Common.Configuration;
+using Mobile.App_Start;
 using Mobile.Domain;
 using Mobile.Handlers;
 using Mobile.Services;
@@ -112,7 +114,7 @@ namespace Mobile
             container.Register<IValidationDispatcher>(() => new DependencyResolverValidationDispatcher(container), Lifestyle.Transient);
             // Mappers are read lazily through the container, so the singleton RestService picks
             // them up even though they are registered on the next line.
-            container.Register<IRestService>(() => new RestService(new Lazy<IEnumerable<IRestAuthenticatorMapper>>(() => container.GetServices<IRestAuthenticatorMapper>())), Lifestyle.Singleton);
+            container.Register<IRestService>(() => new RestService(new Lazy<IEnumerable<IRestAuthenticatorMapper>>(() => container.GetServices<IRestAuthenticatorMapper>()), null, null, null, null), Lifestyle.Singleton);
             container.Collection.Register(typeof(IRestAuthenticatorMapper), assemblies, Lifestyle.Transient);
 
             // Resolved once and kept, so it holds the navigation of whichever view is current at
@@ -135,6 +137,8 @@ namespace Mobile
             container.Register<IToaster, DialogService>(Lifestyle.Transient);
             container.Register<IDialogService, DialogService>(Lifestyle.Transient);
             container.Register<IViewAccessor, ApplicationViewAccessor>(Lifestyle.Transient);
+            container.Register<IVersionInfo, VersionInfo>(Lifestyle.Singleton);
+            container.Register<IKeyValueStorage, PreferencesKeyValueStorage>(Lifestyle.Singleton);
             // A query goes to the REST handlers only when the device has internet access and
             // RestApiHelpers accepts it; otherwise it falls through to offline storage.
             container.RegisterInstance<IQueryDispatcher>(new ConditionalQueryDispatcher(async (o, type) =>
@@ -195,6 +199,10 @@ namespace Mobile
             container.Register(typeof(IRepository<>), typeof(SqliteRepository<>), Lifestyle.Singleton);
             container.RegisterInstance<IFileSystem>(new Plugin.NetStandardStorage.Implementations.FileSystem());
             LogManager.Adapter = new AppCentreLoggerFactoryAdapter();
+            // The decorators time each dispatch while a debugger is attached.
+            container.RegisterDecorator<ICommandDispatcher, DiagnosticCommandDispatcherDecorator>(Lifestyle.Singleton);
+            container.RegisterDecorator<IQueryDispatcher, DiagnosticQueryDispatcherDecorator>(Lifestyle.Singleton);
+            container.RegisterDecorator<IEventDispatcher, DiagnosticEventDispatcherDecorator>(Lifestyle.Singleton);
         }
 
  

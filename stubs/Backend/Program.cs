@@ -29,6 +29,14 @@ namespace Backend
 
         public static void Main(string[] args)
         {
+            Build(args).Run();
+        }
+
+        /// <summary>
+        /// The host with its routes, not yet started; tests start it in their own process.
+        /// </summary>
+        public static WebApplication Build(string[] args)
+        {
             var builder = WebApplication.CreateBuilder(args);
             var app = builder.Build();
             var store = new Store(builder.Configuration["jobs"] ?? Path.Combine(AppContext.BaseDirectory, "sample-jobs.json"));
@@ -169,7 +177,7 @@ namespace Backend
             app.MapPost("/_stub/jobs", async (HttpRequest request) => Json(store.Upsert(Store.Parse(await new StreamReader(request.Body).ReadToEndAsync()).AsObject())));
             app.MapGet("/_stub/subscriptions", () => Json(store.Subscriptions()));
 
-            app.Run();
+            return app;
         }
 
         private static IResult Json(JsonNode node) => Results.Text(node.ToJsonString(), "application/json");

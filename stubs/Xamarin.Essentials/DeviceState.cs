@@ -11,6 +11,7 @@ namespace Xamarin.Essentials.Stub
     public static class DeviceState
     {
         private static readonly Dictionary<Type, PermissionStatus> Answers = new Dictionary<Type, PermissionStatus>();
+        private static readonly HashSet<Type> Asked = new HashSet<Type>();
 
         /// <summary>The network reachable now; Internet over WiFi unless switched.</summary>
         public static NetworkAccess NetworkAccess { get; private set; } = NetworkAccess.Internet;
@@ -47,7 +48,8 @@ namespace Xamarin.Essentials.Stub
         }
 
         /// <summary>
-        /// The answer the user gives for a permission, and its status from then on (Granted unless set).
+        /// The answer the user gives for a permission (Granted unless set), and its status once asked;
+        /// a permission not asked for yet is Unknown.
         /// </summary>
         public static void SetPermission<TPermission>(PermissionStatus status)
             where TPermission : Permissions.BasePermission
@@ -58,10 +60,19 @@ namespace Xamarin.Essentials.Stub
             }
         }
 
-        internal static PermissionStatus GetPermission(Type permission)
+        internal static PermissionStatus GetPermission(Type permission, bool request)
         {
             lock (Answers)
             {
+                if (request)
+                {
+                    Asked.Add(permission);
+                }
+                else if (!Asked.Contains(permission))
+                {
+                    return PermissionStatus.Unknown;
+                }
+
                 return Answers.TryGetValue(permission, out var status) ? status : PermissionStatus.Granted;
             }
         }
@@ -76,6 +87,7 @@ namespace Xamarin.Essentials.Stub
             lock (Answers)
             {
                 Answers.Clear();
+                Asked.Clear();
             }
             Location = null;
             LocationOn = true;

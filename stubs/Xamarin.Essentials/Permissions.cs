@@ -17,9 +17,9 @@ namespace Xamarin.Essentials
 
         public abstract class BasePermission
         {
-            public virtual Task<PermissionStatus> CheckStatusAsync() => Task.FromResult(DeviceState.GetPermission(GetType()));
+            public virtual Task<PermissionStatus> CheckStatusAsync() => Task.FromResult(DeviceState.GetPermission(GetType(), false));
 
-            public virtual Task<PermissionStatus> RequestAsync() => Task.FromResult(DeviceState.GetPermission(GetType()));
+            public virtual Task<PermissionStatus> RequestAsync() => Task.FromResult(DeviceState.GetPermission(GetType(), true));
         }
 
         public class LocationWhenInUse : BasePermission

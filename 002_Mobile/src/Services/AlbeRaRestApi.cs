@@ -28,7 +28,7 @@ namespace Mobile.Services
         /// </summary>
         protected override Task CreateResourceMapAsync(IDictionary<Type, IRestOperationPartMapper> map)
         {
-            MapGet<JobListQuery>(map, "Job")
+            map.MapGet<JobListQuery>("Job")
                 .MapGet<FetchByIdQueryFor<JobModel>>((x) => $"Job/{x.Id}")
                 .MapPost<JobSaveCommand>("Job")
                 .MapPost<SendShareLoadInfoCommand>((args) => "Job/ShareLoadInfo/")

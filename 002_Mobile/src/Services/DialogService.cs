@@ -7,7 +7,6 @@ using Common;
 using Common.Contracts.Accounts;
 using Contracts.Models.Mobile;
 using Mobile.Handlers.Sync;
-using Nrth.Common.Push.Stores;
 using Device = Common.Forms.Device;
 
 namespace Mobile.Services

@@ -1,4 +1,3 @@
-using Common.Extensions;
 using Common.ViewModels;
 using Contracts;
 
@@ -8,7 +7,7 @@ namespace Mobile.ViewModels
     /// Pins the shared base view model to IView so the mobile view models need not repeat the
     /// generic argument.
     /// </summary>
-    public class BaseViewModel : Common.ViewModels.BaseViewModel<IView>
+    public class BaseViewModel : global::Common.ViewModels.BaseViewModel<IView>
     {
         public BaseViewModel(IView view):base(view)
         {

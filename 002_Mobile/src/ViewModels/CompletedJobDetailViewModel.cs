@@ -4,13 +4,9 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using Contracts.Enumerations.Mobile;
 using Contracts.Interfaces;
-using Contracts.Mappings.Mobile;
 using Contracts.Models.Mobile;
 using Common.ViewModels;
-using Mobile.Messaging;
-using Mobile.Models;
 using Mobile.Views;
-using Nrth.Mobile.Common;
 using Xamarin.Forms;
 
 namespace Mobile.ViewModels

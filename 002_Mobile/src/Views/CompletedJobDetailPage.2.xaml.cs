@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Mobile.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class CompletedJobDetailPage : TabbedPage, IView
     {
         /// <summary>

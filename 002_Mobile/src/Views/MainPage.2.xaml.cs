@@ -340,5 +340,30 @@ namespace Mobile.Views
                 Children = { completedJobsPage, rejectedJobsPage }
             };
         }
+
+        /// <summary>
+        /// The job-action rows come from the templates built in code (MainPage.5 and .6); an
+        /// in-progress job gets Continue and Cancel as on the Launch tab, a rejected one no
+        /// actions. The job card and the in-progress details are the XAML templates of MainPage.xaml.
+        /// </summary>
+        private object LoadInProgressJobActionsControlTemplate() => CreateJobActionsTemplate("Continue", "BindingContext.NavigateToInProgressPageCommand", "Cancel", "BindingContext.CancelInProgressJobCommand").CreateContent();
+
+        private object LoadNewJobActionsControlTemplate() => CreateOfferedJobActionsTemplate().CreateContent();
+
+        private object LoadAcceptedJobActionsControlTemplate() => CreateAcceptedJobActionsTemplate().CreateContent();
+
+        private object LoadCompletedJobActionsControlTemplate() => LoadCompletedJobTemplate().CreateContent();
+
+        private object LoadRejectedJobActionsControlTemplate() => new StackLayout();
+
+        private object LoadJobDataTemplate() => LoadXamlTemplate("JobCardDataTemplate");
+
+        private object LoadNoJobInProgressControlTemplate() => LoadXamlTemplate("NoInProgress");
+
+        private object LoadBookingInfoControlTemplate() => LoadXamlTemplate("JobDetailsControlTemplate");
+
+        private object LoadCTOInfoControlTemplate() => LoadXamlTemplate("InProgressJobDetailsDataTemplate");
+
+        private object LoadXamlTemplate(string key) => ((ElementTemplate)Resources[key]).CreateContent();
     }
 }

@@ -1,4 +1,3 @@
-using Common.Messages;
 using Common.ViewModels;
 using Mobile.ViewModels;
 using Contracts.Models.Mobile;

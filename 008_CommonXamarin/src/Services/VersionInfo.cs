@@ -11,4 +11,11 @@ namespace Common.Services
 
         public string BuildNumber => AppInfo.BuildString;
     }
+
+    /// <summary>
+    /// A page's notifications; pages only hold it.
+    /// </summary>
+    public class NotificationService
+    {
+    }
 }

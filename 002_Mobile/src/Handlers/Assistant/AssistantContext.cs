@@ -5,7 +5,6 @@ using Contracts.Interfaces;
 using Contracts.Models.Mobile;
 using Contracts.Queries;
 using Mobile.Handlers.Authentication;
-using Mobile.Handlers.Push;
 using Mobile.Services;
 using Shiny.Locations;
 using System;

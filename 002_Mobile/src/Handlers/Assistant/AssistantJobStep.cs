@@ -48,7 +48,7 @@ namespace Mobile.Handlers.Assistant
             {
                 if (!string.IsNullOrEmpty(gps.GpsCoordinates))
                 {
-                    var split = gps.GpsCoordinates.Split(",");
+                    var split = gps.GpsCoordinates.Split(',');
 
                     if (split.Length == 2 && !string.IsNullOrWhiteSpace(split[0]) && !string.IsNullOrWhiteSpace(split[1]))
                         location.Location = new Position(Convert.ToDouble(split[0],CultureInfo.InvariantCulture), Convert.ToDouble(split[1], CultureInfo.InvariantCulture));

@@ -4,7 +4,6 @@ using Common.Contracts;
 using Common.Contracts.Accounts;
 using Common.Contracts.Commands;
 using Common.Data;
-using Common.Forms.Authentication;
 using Common.Queries;
 using Common.Validation;
 using System;

@@ -42,7 +42,7 @@ namespace Mobile.Handlers.Jobs
         {
             // Counts only the jobs on the first page returned by a default JobListQuery, not every
             // job.
-            var x = (await _queryDispatcher.DispatchAsync<JobListQuery, Common.Collections.Paged<JobModel>>(new JobListQuery())).Count(x => x.Status == JobStatus.New);
+            var x = (await _queryDispatcher.DispatchAsync<JobListQuery, global::Common.Collections.Paged<JobModel>>(new JobListQuery())).Count(x => x.Status == JobStatus.New);
             
             var notifications = new List<string>();
 

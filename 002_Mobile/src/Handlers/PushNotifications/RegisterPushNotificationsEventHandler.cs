@@ -15,9 +15,9 @@ using Xamarin.Forms;
 
 namespace Mobile.Handlers.PushNotifications
 {
-    using Configuration = Common.Configuration.IConfiguration;
-    using Common.Contracts.UI.Events;
-    using Common.Contracts.PushNotifications;
+    using Configuration = global::Common.Configuration.IConfiguration;
+    using global::Common.Contracts.UI.Events;
+    using global::Common.Contracts.PushNotifications;
     using Plugin.PushNotification;
     using Xamarin.Auth;
     /// <summary>

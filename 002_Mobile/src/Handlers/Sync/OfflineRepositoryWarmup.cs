@@ -3,7 +3,6 @@ using Common.Background;
 using Common.Collections;
 using Common.Contracts.Accounts;
 using Common.Contracts.Connectivity;
-using Common.Contracts.Rules;
 using Common.Contracts.Sync;
 using Common.Events;
 using Common.Queries;

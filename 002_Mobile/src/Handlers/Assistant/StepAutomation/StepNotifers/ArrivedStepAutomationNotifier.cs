@@ -64,7 +64,7 @@ namespace Mobile.Handlers.Assistant.StepAutomation.StepNotifers
                 // it.
                 step.Comment = "(N)||*notification opened";
 
-                await CommandDispatcher.DispatchAsync(new Common.Contracts.UI.Commands.NavigationCommand(typeof(CommentPage),
+                await CommandDispatcher.DispatchAsync(new global::Common.Contracts.UI.Commands.NavigationCommand(typeof(CommentPage),
                     new object[] { job, step.Id }));
 
                 await CommandDispatcher.DispatchAsync(ToastMessageCommand.Information($"Please capture information for {step.Title}"));

@@ -1,0 +1,88 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Common;
+using Microsoft.AspNetCore.Builder;
+using Mobile;
+using Mobile.ViewModels;
+using Mobile.Views;
+using Xamarin.Forms;
+using Xamarin.Forms.Host;
+using Xamarin.Forms.Internals;
+using DependencyResolver = Common.DependencyResolver;
+using Xunit;
+
+namespace Tests.Mobile
+{
+    [CollectionDefinition("app")]
+    public class AppCollection : ICollectionFixture<AppFixture>
+    {
+    }
+
+    /// <summary>
+    /// The backend stand-in on loopback and the app started as the Android head's Program starts
+    /// it, on a fresh data folder; shared by the app's tests, which run one at a time.
+    /// </summary>
+    public class AppFixture : IAsyncLifetime, IDialogAnswerer
+    {
+        private IServiceProvider _resolver;
+
+        public WebApplication Backend { get; private set; }
+
+        public App App { get; private set; }
+
+        /// <summary>
+        /// How the user answers alerts; accept unless a test says otherwise.
+        /// </summary>
+        public Func<AlertArguments, bool> OnAlert { get; set; } = alert => true;
+
+        public Func<PromptArguments, string> OnPrompt { get; set; } = prompt => null;
+
+        public async Task InitializeAsync()
+        {
+            Environment.SetEnvironmentVariable("MOBILE_APP_DATA", Directory.CreateTempSubdirectory("mobile-test").FullName);
+            Backend = global::Backend.Program.Build(new[] { "--urls", "http://127.0.0.1:5080" });
+            await Backend.StartAsync();
+
+            FormsHost.Init();
+            FormsHost.Answerer = this;
+            App = await global::Mobile.Droid.Program.StartAsync();
+            _resolver = DependencyResolver.Current;
+        }
+
+        public Task DisposeAsync() => Backend.StopAsync();
+
+        /// <summary>
+        /// Other tests replace the process-wide resolver and application; this puts the app's back.
+        /// </summary>
+        public void Activate()
+        {
+            DependencyResolver.SetResolver(_resolver);
+            Application.Current = App;
+        }
+
+        public MainViewModel Main => (MainViewModel)((NavigationPage)App.MainPage).RootPage.BindingContext;
+
+        /// <summary>
+        /// Waits until the condition holds, for at most the given seconds.
+        /// </summary>
+        public static async Task<bool> WaitFor(Func<bool> condition, int seconds = 30)
+        {
+            for (var i = 0; i < seconds * 10 && !condition(); i++)
+            {
+                await Task.Delay(100);
+            }
+
+            return condition();
+        }
+
+        public T Resolve<T>() where T : class => DependencyResolver.GetService<T>();
+
+        Task<bool> IDialogAnswerer.AlertAsync(Page page, AlertArguments alert) => Task.FromResult(OnAlert(alert));
+
+        Task<string> IDialogAnswerer.ActionSheetAsync(Page page, ActionSheetArguments sheet) => Task.FromResult(sheet.Buttons.FirstOrDefault());
+
+        Task<string> IDialogAnswerer.PromptAsync(Page page, PromptArguments prompt) => Task.FromResult(OnPrompt(prompt));
+    }
+}
