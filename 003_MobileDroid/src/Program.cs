@@ -4,8 +4,9 @@ using IdentityModel.OidcClient.Browser;
 using Microsoft.Extensions.DependencyInjection;
 using Mobile.Droid.Implementations;
 using Shiny;
+using Shiny.Notifications;
 using Xamarin.Forms.Host;
-
+using Xamarin.Forms.Screen;
 
 namespace Mobile.Droid
 {
@@ -18,7 +19,8 @@ namespace Mobile.Droid
         public static async Task Main()
         {
             var app = await StartAsync();
-            await Task.Delay(-1);
+            var screen = new PhoneScreen(global::Common.DependencyResolver.GetService<INotificationManager>());
+            await screen.RunAsync(Console.In, Console.Out, lifecycle => Lifecycle(app, lifecycle));
         }
 
         /// <summary>

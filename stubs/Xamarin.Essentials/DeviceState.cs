@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
 
 namespace Xamarin.Essentials.Stub
 {
@@ -12,6 +13,12 @@ namespace Xamarin.Essentials.Stub
     {
         private static readonly Dictionary<Type, PermissionStatus> Answers = new Dictionary<Type, PermissionStatus>();
         private static readonly HashSet<Type> Asked = new HashSet<Type>();
+
+        /// <summary>
+        /// The phone's way out to the network, for the host to make the default proxy of its HTTP
+        /// clients: while there is no network every request is refused.
+        /// </summary>
+        public static IWebProxy Network { get; } = new NetworkProxy();
 
         /// <summary>The network reachable now; Internet over WiFi unless switched.</summary>
         public static NetworkAccess NetworkAccess { get; private set; } = NetworkAccess.Internet;
@@ -93,5 +100,18 @@ namespace Xamarin.Essentials.Stub
             LocationOn = true;
             ClipboardText = null;
         }
+    }
+
+    /// <summary>
+    /// Direct while the phone has a network; otherwise sends every request to a closed local
+    /// port, so it fails as a request with no network does.
+    /// </summary>
+    internal class NetworkProxy : IWebProxy
+    {
+        public ICredentials Credentials { get; set; }
+
+        public Uri GetProxy(Uri destination) => new Uri("http://127.0.0.1:9");
+
+        public bool IsBypassed(Uri host) => DeviceState.NetworkAccess != NetworkAccess.None;
     }
 }

@@ -6,32 +6,10 @@ using Plugin.Iconize;
 
 namespace Xamarin.Forms.Screen
 {
-    /// <summary>
-    /// Something on the screen a user can touch or type into, numbered as shown.
-    /// </summary>
-    internal sealed class Target
-    {
-        public int Number { get; set; }
+    /// <summary>Something to touch or type into, numbered as shown; Hint: placeholder or icon; Row: its list row, 0 outside lists.</summary>
+    internal sealed record Target(int Number, string Kind, string Text, string Hint, string AutomationId, int Row, object Control);
 
-        /// <summary>button, toolbar, label, entry, editor or switch.</summary>
-        public string Kind { get; set; }
-
-        public string Text { get; set; }
-
-        /// <summary>The placeholder of a field, or the icon of a toolbar item.</summary>
-        public string Hint { get; set; }
-
-        public string AutomationId { get; set; }
-
-        /// <summary>The list row it is in, 0 when outside lists.</summary>
-        public int Row { get; set; }
-
-        public object Control { get; set; }
-    }
-
-    /// <summary>
-    /// One reading of the screen, made on the UI thread: the text and the targets in it.
-    /// </summary>
+    /// <summary>One reading of the screen, made on the UI thread: the text and the targets in it.</summary>
     internal sealed class ScreenReader
     {
         private readonly StringBuilder _text = new StringBuilder();
@@ -42,9 +20,7 @@ namespace Xamarin.Forms.Screen
 
         public string Text => _text.ToString();
 
-        /// <summary>
-        /// The page on top: the last modal page, else the main page.
-        /// </summary>
+        /// <summary>The page on top: the last modal page, else the main page.</summary>
         public static Page Top(Application app) =>
             app?.MainPage == null ? null : app.MainPage.Navigation.ModalStack.LastOrDefault() ?? app.MainPage;
 
@@ -62,9 +38,7 @@ namespace Xamarin.Forms.Screen
             return reader;
         }
 
-        /// <summary>
-        /// The action bar: the shown page's title and the visible toolbar items of the pages on the way to it.
-        /// </summary>
+        /// <summary>The action bar: the shown page's title ("&lt;" when back pops a page) and the visible toolbar items of the pages on the way to it.</summary>
         private void Bar(Page top, bool modal)
         {
             var chain = new List<Page>();
@@ -78,50 +52,45 @@ namespace Xamarin.Forms.Screen
             {
                 return;
             }
-            var back = navigation != null && navigation.Navigation.NavigationStack.Count > 1 ? "< " : string.Empty;
+            var back = navigation?.Navigation.NavigationStack.Count > 1 ? "< " : string.Empty;
             Line(0, $"== {back}{shown.Title}{(modal ? " (modal)" : string.Empty)} ==");
-            var items = chain.SelectMany(p => p.ToolbarItems).Where(i => !(i is IconToolbarItem icon) || icon.IsVisible).ToList();
+            var items = chain.SelectMany(p => p.ToolbarItems).Where(i => (i as IconToolbarItem)?.IsVisible != false).Select(i =>
+            {
+                var icon = i is IconToolbarItem iconItem ? $"{iconItem.Icon}{ColorName(iconItem.IconColor)}" : null;
+                return $"[{Add("toolbar", i.Text, icon, i.AutomationId, i)}] {i.Text}{(icon != null ? $" ({icon})" : string.Empty)}{(i.IsEnabled ? string.Empty : " (disabled)")}";
+            }).ToList();
             if (items.Count > 0)
             {
-                Line(0, "toolbar: " + string.Join("  ", items.Select(i =>
-                {
-                    var icon = (i as IconToolbarItem)?.Icon;
-                    var number = Add("toolbar", i.Text, i, icon, i.AutomationId);
-                    return $"[{number}] {i.Text}{(icon != null ? $" ({icon})" : string.Empty)}{(i.IsEnabled ? string.Empty : " (disabled)")}";
-                })));
+                Line(0, "toolbar: " + string.Join("  ", items));
             }
         }
+
+        /// <summary>
+        /// The icon colours the app uses, by name.
+        /// </summary>
+        private static string ColorName(Color color) =>
+            color == Color.Red ? " red" : color == Color.Green ? " green" : string.Empty;
 
         private void Page(Page page, int depth)
         {
-            switch (page)
+            var tabs = page as MultiPage<Page>;
+            if (tabs != null)
             {
-                case NavigationPage navigation:
-                    Page(navigation.CurrentPage, depth);
-                    break;
-                case MultiPage<Page> tabs:
-                    Line(depth, "tabs: " + string.Join(" | ", tabs.Children.Select(c => c == tabs.CurrentPage ? $"[{c.Title}]" : c.Title)));
-                    if (tabs.CurrentPage != null)
-                    {
-                        Page(tabs.CurrentPage, depth + 1);
-                    }
-                    break;
-                default:
-                    Children(page, depth);
-                    break;
+                Line(depth, "tabs: " + string.Join(" | ", tabs.Children.Select(c => c == tabs.CurrentPage ? $"[{c.Title}]" : c.Title)));
+            }
+            var shown = (page as NavigationPage)?.CurrentPage ?? tabs?.CurrentPage;
+            if (shown != null)
+            {
+                Page(shown, tabs != null ? depth + 1 : depth);
+            }
+            else if (tabs == null)
+            {
+                Children(page, depth);
             }
         }
 
-        private void Children(Element element, int depth)
-        {
-            foreach (var child in ((IElementController)element).LogicalChildren.ToList())
-            {
-                if (child is View view)
-                {
-                    View(view, depth);
-                }
-            }
-        }
+        private void Children(Element element, int depth) =>
+            ((IElementController)element).LogicalChildren.OfType<View>().ToList().ForEach(view => View(view, depth));
 
         private void View(View view, int depth)
         {
@@ -132,35 +101,23 @@ namespace Xamarin.Forms.Screen
             var state = view.IsEnabled ? string.Empty : " (disabled)";
             switch (view)
             {
-                case Label label:
-                    var text = label.FormattedText?.ToString() ?? label.Text;
-                    if (label.GestureRecognizers.OfType<TapGestureRecognizer>().Any())
-                    {
-                        Line(depth, $"[{Add("label", text, label, null, label.AutomationId)}] {text}{state}");
-                    }
-                    else if (!string.IsNullOrEmpty(text))
-                    {
-                        Line(depth, text);
-                    }
+                case Label label when label.GestureRecognizers.OfType<TapGestureRecognizer>().Any():
+                    Line(depth, $"[{Add("label", LabelText(label), null, label.AutomationId, label)}] {LabelText(label)}{state}");
+                    break;
+                case Label label when !string.IsNullOrEmpty(LabelText(label)):
+                    Line(depth, LabelText(label));
                     break;
                 case Button button:
-                    Line(depth, $"[{Add("button", button.Text, button, null, button.AutomationId)}] {button.Text}{state}");
+                    Line(depth, $"[{Add("button", button.Text, null, button.AutomationId, button)}] {button.Text}{state}");
                     break;
                 case InputView input when input is Entry || input is Editor:
                     var kind = input is Entry ? "entry" : "editor";
-                    var hint = (input as Entry)?.Placeholder ?? ((Editor)input).Placeholder;
+                    var placeholder = string.IsNullOrEmpty(input.Placeholder) ? string.Empty : $" placeholder \"{input.Placeholder}\"";
                     var secret = (input as Entry)?.IsPassword == true ? " (password)" : string.Empty;
-                    var placeholder = string.IsNullOrEmpty(hint) ? string.Empty : $" placeholder \"{hint}\"";
-                    Line(depth, $"[{Add(kind, input.Text, input, hint, input.AutomationId)}] {kind} \"{input.Text}\"{placeholder}{secret}{state}");
+                    Line(depth, $"[{Add(kind, input.Text, input.Placeholder, input.AutomationId, input)}] {kind} \"{input.Text}\"{placeholder}{secret}{state}");
                     break;
                 case Switch toggle:
-                    Line(depth, $"[{Add("switch", null, toggle, null, toggle.AutomationId)}] switch {(toggle.IsToggled ? "on" : "off")}{state}");
-                    break;
-                case ActivityIndicator busy:
-                    if (busy.IsRunning)
-                    {
-                        Line(depth, "(busy)");
-                    }
+                    Line(depth, $"[{Add("switch", null, null, toggle.AutomationId, toggle)}] switch {(toggle.IsToggled ? "on" : "off")}{state}");
                     break;
                 case ListView list:
                     List(list, depth);
@@ -171,9 +128,7 @@ namespace Xamarin.Forms.Screen
             }
         }
 
-        /// <summary>
-        /// The list's header, its rows (cells made from the ItemTemplate as the platform makes them), and its footer.
-        /// </summary>
+        /// <summary>The list's header, its rows (the ViewCells the platform would show, from TemplatedItems), and its footer.</summary>
         private void List(ListView list, int depth)
         {
             if (list.Header is View header)
@@ -183,19 +138,13 @@ namespace Xamarin.Forms.Screen
             var items = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
             for (var i = 0; i < items.Count; i++)
             {
-                if (list.IsGroupingEnabled)
+                _row = ++_rows;
+                Line(depth, $"row {_row}:");
+                if (items[i] is ViewCell cell && cell.View != null)
                 {
-                    var group = items.GetGroup(i);
-                    Cell(group.HeaderContent, depth);
-                    for (var j = 0; j < group.Count; j++)
-                    {
-                        Row(group[j], depth + 1);
-                    }
+                    View(cell.View, depth + 1);
                 }
-                else
-                {
-                    Row(items[i], depth);
-                }
+                _row = 0;
             }
             if (list.Footer is View footer)
             {
@@ -203,33 +152,13 @@ namespace Xamarin.Forms.Screen
             }
         }
 
-        private void Row(Cell cell, int depth)
+        private int Add(string kind, string text, string hint, string automationId, object control)
         {
-            _row = ++_rows;
-            Line(depth, $"row {_row}:");
-            Cell(cell, depth + 1);
-            _row = 0;
+            Targets.Add(new Target(Targets.Count + 1, kind, text, hint, automationId, _row, control));
+            return Targets.Count;
         }
 
-        private void Cell(Cell cell, int depth)
-        {
-            switch (cell)
-            {
-                case ViewCell viewCell when viewCell.View != null:
-                    View(viewCell.View, depth);
-                    break;
-                case TextCell textCell:
-                    Line(depth, string.Join(" - ", new[] { textCell.Text, textCell.Detail }.Where(t => !string.IsNullOrEmpty(t))));
-                    break;
-            }
-        }
-
-        private int Add(string kind, string text, object control, string hint, string automationId)
-        {
-            var target = new Target { Number = Targets.Count + 1, Kind = kind, Text = text, Hint = hint, AutomationId = automationId, Row = _row, Control = control };
-            Targets.Add(target);
-            return target.Number;
-        }
+        private static string LabelText(Label label) => label.FormattedText?.ToString() ?? label.Text;
 
         private void Line(int depth, string text) => _text.Append(' ', depth * 2).Append(text).Append('\n');
     }

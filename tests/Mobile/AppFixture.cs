@@ -47,6 +47,7 @@ namespace Tests.Mobile
 
             FormsHost.Init();
             FormsHost.Answerer = this;
+            System.Net.Http.HttpClient.DefaultProxy = global::Xamarin.Essentials.Stub.DeviceState.Network;
             App = await global::Mobile.Droid.Program.StartAsync();
             _resolver = DependencyResolver.Current;
         }

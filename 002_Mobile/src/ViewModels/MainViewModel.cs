@@ -82,6 +82,7 @@ namespace Mobile.ViewModels
                     )
                     .Where(x => x != null)
                     .ToList();
+                this.scheduledJobs = scheduledJobs.Select(x => new JobReference { Id = x.Id, BookingRef = x.BookingRef, PackDate = x.PackDate }).ToList();
 
                 // A pending job clashes when it falls on the same calendar day as a scheduled job.
                 // Only the date part of PackDate is compared. For example, a pending job packed at
@@ -328,8 +329,14 @@ namespace Mobile.ViewModels
         public IList<JobModel> AcceptedJobs
         {
             get => Get<IList<JobModel>>();
-            private set => Set(value);
+            private set
+            {
+                Set(value);
+                OnPropertyChanged(nameof(HasAcceptedJobs));
+            }
         }
+
+        public bool HasAcceptedJobs => AcceptedJobs?.Any() == true;
 
         public IList<JobModel> CompletedJobs
         {

@@ -54,6 +54,7 @@ namespace Mobile.Views
             this.Children.Insert(1, inProgressPage);
             var completedAndRejectedPage = GetCompletedAndRejectedPage();
             this.Children.Add(completedAndRejectedPage);
+            this.CurrentPage = newAndAcceptedPage;
         }
 
         private ResourceDictionary CreateResources()
