@@ -10,10 +10,13 @@ namespace Xamarin.Essentials
     public static class Geolocation
     {
         /// <summary>
-        /// The location set on the device, or null when none is set or location is off.
+        /// The location set on the device. While location is off or no position is set, no fix
+        /// arrives: the task does not complete, and the caller's own timeout decides.
         /// </summary>
         public static Task<Location> GetLocationAsync(GeolocationRequest request) =>
-            Task.FromResult(DeviceState.LocationOn ? DeviceState.Location : null);
+            DeviceState.LocationOn && DeviceState.Location != null
+                ? Task.FromResult(DeviceState.Location)
+                : new TaskCompletionSource<Location>().Task;
     }
 
     public class GeolocationRequest

@@ -66,6 +66,12 @@ namespace Xamarin.Forms.Screen
         }
 
         /// <summary>
+        /// A background colour shown by its key in the app's resources, e.g. (SuccessColor).
+        /// </summary>
+        private static string ResourceName(Color color) =>
+            Application.Current.Resources.Where(x => x.Value is Color c && c == color && color != Color.Default).Select(x => $" ({x.Key})").FirstOrDefault() ?? string.Empty;
+
+        /// <summary>
         /// The icon colours the app uses, by name.
         /// </summary>
         private static string ColorName(Color color) =>
@@ -108,7 +114,7 @@ namespace Xamarin.Forms.Screen
                     Line(depth, LabelText(label));
                     break;
                 case Button button:
-                    Line(depth, $"[{Add("button", button.Text, null, button.AutomationId, button)}] {button.Text}{state}");
+                    Line(depth, $"[{Add("button", button.Text, null, button.AutomationId, button)}] {button.Text}{ResourceName(button.BackgroundColor)}{state}");
                     break;
                 case InputView input when input is Entry || input is Editor:
                     var kind = input is Entry ? "entry" : "editor";

@@ -471,13 +471,7 @@ namespace Mobile.ViewModels
                     Step.DeviceGpsLocation = await AquireLocation();
                 }
 
-                // Returns while binding is still true and raises no validation error, so without a
-                // location QuickSave stays blocked until a later save clears the flag.
-                if (string.IsNullOrWhiteSpace(Step.DeviceGpsLocation))
-                {
-                    return;
-                }
-
+                // Without a location the validation asks for location services.
                 validation = await ValidateAsync(Step);
 
             }

@@ -218,13 +218,13 @@ namespace Common.ViewModels
 
         #region UI extensions
 
-        protected Task<TResult> DispatchQueryAsync<TQuery, TResult>(TQuery query = null, bool blocking = true)
+        protected Task<TResult> DispatchQueryAsync<TQuery, TResult>(TQuery query = null, bool blocking = false)
             where TQuery : class, new()
         {
             return UIExtensions.DispatchQueryAsync<TQuery, TResult>(this, query, blocking);
         }
 
-        protected Task<ICommandResponse> DispatchCommandAsync<T>(T command, bool blocking = true)
+        protected Task<ICommandResponse> DispatchCommandAsync<T>(T command, bool blocking = false)
         {
             return UIExtensions.DispatchCommandAsync(this, command, blocking);
         }

@@ -30,13 +30,13 @@ namespace Common.ViewModels
         /// <summary>
         /// A blocking dispatch shows the loading indicator until the query returns.
         /// </summary>
-        public static Task<TResult> DispatchQueryAsync<TQuery, TResult>(this IHasUIExtensions source, TQuery query = null, bool blocking = true)
+        public static Task<TResult> DispatchQueryAsync<TQuery, TResult>(this IHasUIExtensions source, TQuery query = null, bool blocking = false)
             where TQuery : class, new()
         {
             return source.Blocking(blocking, () => source.GetService<IQueryDispatcher>().DispatchAsync<TQuery, TResult>(query));
         }
 
-        public static Task<ICommandResponse> DispatchCommandAsync<T>(this IHasUIExtensions source, T command, bool blocking = true)
+        public static Task<ICommandResponse> DispatchCommandAsync<T>(this IHasUIExtensions source, T command, bool blocking = false)
         {
             return source.Blocking(blocking, () => source.GetService<ICommandDispatcher>().DispatchAsync(command));
         }
