@@ -163,6 +163,7 @@ namespace Mobile.ViewModels
       {
         DateTimeOffset? firstStepTimeStamp = null;
         DateTimeOffset? lastStepTimeStamp = null;
+        var packDepots = 0;
 
         // Only completed steps are read, in the order GetJobSteps returns them; when several steps
         // carry the same detail, the last one wins.
@@ -182,7 +183,11 @@ namespace Mobile.ViewModels
 
           // total weight
           if (step is IJobStepDetailHasContainerWeight totalWeightStep)
+          {
             TotalWeight = Math.Round(totalWeightStep.IncludesContainerWeight ? totalWeightStep.WeightExcludingContainer : Tare + totalWeightStep.WeightExcludingContainer, 2);
+            // each weight step weighs the load at its pack depot, in trip order
+            SetPackDepot(++packDepots, step.Name, TotalWeight);
+          }
 
           // temperature device
           if (step is IJobStepDetailHasTemperatureRecordingDevice temperatureRecordingDeviceStep)
@@ -215,6 +220,18 @@ namespace Mobile.ViewModels
         }
 
       }  
+    }
+
+    private void SetPackDepot(int depot, string label, decimal weight)
+    {
+      switch (depot)
+      {
+        case 1: PackDepot1Label = label; PackDepot1Weight = weight; break;
+        case 2: PackDepot2Label = label; PackDepot2Weight = weight; break;
+        case 3: PackDepot3Label = label; PackDepot3Weight = weight; break;
+        case 4: PackDepot4Label = label; PackDepot4Weight = weight; break;
+        case 5: PackDepot5Label = label; PackDepot5Weight = weight; break;
+      }
     }
 
     /// <summary>

@@ -200,12 +200,12 @@ namespace Mobile.ViewModels
             // skips empty values.
             if (string.IsNullOrEmpty(argument.Recipient))
             {
-                results.Add(new ValidationResult("To", "Email Address is required"));
+                results.Add(new ValidationResult("Recipient", "Email Address is required"));
             }
 
             if (!string.IsNullOrEmpty(to) && !EmailRegex.IsMatch(to))
             {
-                results.Add(new ValidationResult("To", "Please enter a valid Email Address"));
+                results.Add(new ValidationResult("Recipient", "Please enter a valid Email Address"));
             }
             
             return results;

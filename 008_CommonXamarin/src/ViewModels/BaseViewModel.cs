@@ -186,9 +186,23 @@ namespace Common.ViewModels
             return new Command(execute, canExecute);
         }
 
+        /// <summary>
+        /// A failure of the command is logged and shown as an error toast.
+        /// </summary>
         protected ICommand CreateCommand(Func<Task> execute)
         {
-            return new Command(async () => await execute());
+            return new Command(async () =>
+            {
+                try
+                {
+                    await execute();
+                }
+                catch (Exception e)
+                {
+                    Common.Logging.LoggingManager.LogError<BaseViewModel<TView>>("Command failed", e);
+                    await this.ToastErrorAsync(e.Message);
+                }
+            });
         }
 
         protected ICommand CreateCommand<T>(Action<T> execute, Func<T, bool> canExecute = null)
