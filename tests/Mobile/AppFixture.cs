@@ -3,6 +3,13 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Common;
+using Common.Commands;
+using Common.Contracts.Sync;
+using Contracts.Enumerations;
+using Contracts.Models.Mobile;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using System.Net.Http;
 using Microsoft.AspNetCore.Builder;
 using Mobile;
 using Mobile.ViewModels;
@@ -79,6 +86,49 @@ namespace Tests.Mobile
         }
 
         public T Resolve<T>() where T : class => DependencyResolver.GetService<T>();
+
+        /// <summary>
+        /// Puts a job with the given steps on the backend and syncs it into the app.
+        /// </summary>
+        public async Task<JobModel> AddJobAsync(string id, JobStatus status, DateTime packDate, params JobStepDetailModel[] steps)
+        {
+            var job = new JobModel { Id = id, Identifier = Guid.NewGuid(), Status = status, PackDate = packDate, BookingRef = "BK-" + id, LoadNumber = id, PackingDepot = "Farm T", DropOffLocation = "Terminal T", DriverNumber = "D001" };
+            for (var i = 0; i < steps.Length; i++)
+            {
+                steps[i].Id = $"{id}-{i}";
+                steps[i].Identifier = Guid.NewGuid();
+                steps[i].Order = i;
+                steps[i].ResolvedType = steps[i].GetType();
+            }
+
+            job.SetJobSteps(steps);
+            using (var client = new HttpClient())
+            {
+                (await client.PostAsync("http://127.0.0.1:5080/_stub/jobs", new StringContent(JsonConvert.SerializeObject(job)))).EnsureSuccessStatusCode();
+            }
+
+            await Resolve<ICommandDispatcher>().DispatchAsync(new SyncCommand { Automatic = false });
+            var jobs = Resolve<IRepository<JobModel>>();
+            Assert.True(await WaitFor(() => jobs.GetList(null).Any(x => x.Id == id)), $"{id} never reached the app");
+            return jobs.GetList(null).Single(x => x.Id == id);
+        }
+
+        /// <summary>
+        /// What the backend received on a route, as JSON bodies.
+        /// </summary>
+        public static async Task<JArray> ReceivedAsync(string route)
+        {
+            using (var client = new HttpClient())
+            {
+                var all = JArray.Parse(await client.GetStringAsync("http://127.0.0.1:5080/_stub/received"));
+                return new JArray(all.Where(x => (string)x["Route"] == route).Select(x => x["Body"]));
+            }
+        }
+
+        /// <summary>
+        /// Runs the action on the UI thread, as a tap would.
+        /// </summary>
+        public static Task OnUi(Action action) => FormsHost.Ui.InvokeAsync(action);
 
         Task<bool> IDialogAnswerer.AlertAsync(Page page, AlertArguments alert) => Task.FromResult(OnAlert(alert));
 

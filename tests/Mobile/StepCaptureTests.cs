@@ -1,0 +1,117 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Common.Behaviors;
+using Contracts.Enumerations;
+using Contracts.Enumerations.Mobile;
+using Contracts.Models.Mobile;
+using Mobile.ViewModels;
+using Mobile.Views;
+using Xamarin.Essentials;
+using Xamarin.Essentials.Stub;
+using Xamarin.Forms;
+using Xunit;
+
+namespace Tests.Mobile
+{
+    [Collection("app")]
+    public class StepCaptureTests
+    {
+        private readonly AppFixture _app;
+
+        public StepCaptureTests(AppFixture app)
+        {
+            _app = app;
+            _app.Activate();
+            DeviceState.Location = new Location(-33.90, 18.60);
+        }
+
+        private Task<JobModel> AddCaptureJobAsync(string id) => _app.AddJobAsync(id, JobStatus.Accepted, new DateTime(2027, 4, 1, 8, 0, 0),
+            new ContainerCaptureJobStepDetailModel { Title = "Container capture", Type = JobStepType.ContainerCapture, Name = "Depot T", GpsCoordinates = "-33.90,18.60" },
+            new LocationBasedJobStepDetail { Title = "En route to Farm T", Type = JobStepType.EnRouteToPackDepot, Name = "Farm T", GpsCoordinates = "-33.70,18.90" });
+
+        /// <summary>
+        /// Shows the page as the app navigates to it and waits until its view model has bound.
+        /// </summary>
+        private async Task<T> ShowAsync<T>(Page page, Func<T, bool> ready)
+        {
+            await AppFixture.OnUi(() => _app.App.MainPage.Navigation.PushAsync(page));
+            var viewModel = (T)page.BindingContext;
+            Assert.True(await AppFixture.WaitFor(() => ready(viewModel)));
+            return viewModel;
+        }
+
+        private static IEnumerable<Element> Elements(Element element) =>
+            new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(Elements));
+
+        private static string MessageFor(Page page, string field) =>
+            Elements(page).OfType<View>().SelectMany(x => x.Behaviors).OfType<ValidationBehavior>().Single(x => x.ValidationFieldName == field).Message;
+
+        [Fact]
+        public async Task A_valid_container_capture_completes_the_step_and_posts_it()
+        {
+            var job = await AddCaptureJobAsync("JOB-T21");
+            var page = new CommentPage(job, "JOB-T21-0");
+            var viewModel = await ShowAsync<CommentViewModel>(page, x => x.HasContainerNumber);
+
+            await AppFixture.OnUi(() =>
+            {
+                var step = (ContainerCaptureJobStepDetailModel)viewModel.Step;
+                step.ContainerNumber = step.ConfirmContainerNumber = "CSQU3054383";
+                step.TemperatureRecordingDevice = "TR-1";
+                step.Tare = 3800;
+                viewModel.SealNumber = viewModel.ConfirmSealNumber = "SL-9";
+                viewModel.SaveCommentCommand.Execute(null);
+            });
+
+            Assert.True(await AppFixture.WaitFor(() => AppFixture.ReceivedAsync("/api/JobStepDetail/JOB-T21-0").Result.Any(x => (bool)x["Completed"]), 40));
+            var sent = (await AppFixture.ReceivedAsync("/api/JobStepDetail/JOB-T21-0")).Last();
+            Assert.Equal("SL-9", (string)sent["SealNumber"]);
+            Assert.Equal("-33.9,18.6", (string)sent["DeviceGpsLocation"]);
+            await AppFixture.OnUi(() => _app.App.MainPage.Navigation.PopToRootAsync());
+        }
+
+        [Fact]
+        public async Task Mistakes_show_beside_their_fields_and_save_nothing()
+        {
+            var job = await AddCaptureJobAsync("JOB-T22");
+            var page = new CommentPage(job, "JOB-T22-0");
+            var viewModel = await ShowAsync<CommentViewModel>(page, x => x.HasContainerNumber);
+
+            await AppFixture.OnUi(() =>
+            {
+                var step = (ContainerCaptureJobStepDetailModel)viewModel.Step;
+                step.ContainerNumber = "CSQU3054384";
+                step.ConfirmContainerNumber = "CSQU3054383";
+                viewModel.SealNumber = "SL-1";
+                viewModel.ConfirmSealNumber = "SL-2";
+                viewModel.SaveCommentCommand.Execute(null);
+            });
+
+            Assert.True(await AppFixture.WaitFor(() => MessageFor(page, "ContainerNumber") != null, 20));
+            Assert.Equal("The check digit should be 3", MessageFor(page, "ContainerNumber"));
+            Assert.Equal("Container numbers must match", MessageFor(page, "ConfirmContainerNumber"));
+            Assert.Equal("Temperature Recording Device is required", MessageFor(page, "TemperatureRecordingDevice"));
+            Assert.False(viewModel.Step.Completed);
+            Assert.Empty(await AppFixture.ReceivedAsync("/api/JobStepDetail/JOB-T22-0"));
+            await AppFixture.OnUi(() => _app.App.MainPage.Navigation.PopToRootAsync());
+        }
+
+        [Fact]
+        public async Task The_checklist_opens_a_step_only_after_the_one_before_it()
+        {
+            var job = await AddCaptureJobAsync("JOB-T23");
+            var viewModel = await ShowAsync<StepChecklistViewModel>(new StepChecklistPage(job), x => x.Steps.Count == 2);
+            var navigation = _app.App.MainPage.Navigation;
+
+            await AppFixture.OnUi(() => viewModel.NavigateToCommentPageCommand.Execute(viewModel.Steps[1]));
+            await Task.Delay(500);
+            Assert.IsType<StepChecklistPage>(navigation.NavigationStack.Last());
+
+            await AppFixture.OnUi(() => viewModel.NavigateToCommentPageCommand.Execute(viewModel.Steps[0]));
+            Assert.True(await AppFixture.WaitFor(() => navigation.NavigationStack.Last() is CommentPage));
+            await AppFixture.OnUi(() => navigation.PopToRootAsync());
+        }
+    }
+}
