@@ -1,0 +1,54 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using Common.Background;
+using Contracts.Enumerations;
+using Contracts.Enumerations.Mobile;
+using Contracts.Models.Mobile;
+using Mobile.Handlers.Assistant.StepAutomation;
+using Mobile.Handlers.Assistant.TelemetaryTracking;
+using Mobile.Views;
+using Shiny.Notifications;
+using Xamarin.Essentials;
+using Xamarin.Essentials.Stub;
+using Xunit;
+
+namespace Tests.Mobile
+{
+    [Collection("app")]
+    public class BackgroundTests
+    {
+        private readonly AppFixture _app;
+
+        public BackgroundTests(AppFixture app)
+        {
+            _app = app;
+            _app.Activate();
+        }
+
+        private T Task<T>() => _app.Resolve<System.Collections.Generic.IEnumerable<IBackgroundTask>>().OfType<T>().Single();
+
+        [Fact]
+        public async Task Arriving_inside_a_steps_radius_brings_a_reminder_that_opens_the_capture_page()
+        {
+            await _app.AddJobAsync("JOB-T41", JobStatus.InProgress, new DateTime(2027, 6, 1, 8, 0, 0),
+                new LocationBasedJobStepDetail { Title = "Arrived at Farm T", Type = JobStepType.ArrivedAtPackDepot, Name = "Farm T", GpsCoordinates = "-33.70,18.90", GpsRadius = "1" },
+                new WeightCaptureJobStepDetailModel { Title = "Weight capture", Type = JobStepType.WeightCapture, Name = "Farm T" });
+            DeviceState.Location = new Location(-33.701, 18.901);
+            var tray = _app.Resolve<INotificationManager>();
+
+            await Task<StepAutomationAssistantTask>().ExecuteAsync(new BackgroundTaskExecutionContext());
+
+            Assert.True(await AppFixture.WaitFor(() => tray.Tray.Any(x => x.Id == 1200)));
+            Assert.Equal("Have you Arrived at Farm T at Farm T ?", tray.Tray.Single(x => x.Id == 1200).Message);
+
+            await tray.Tap(1200);
+            var navigation = _app.App.MainPage.Navigation;
+            Assert.True(await AppFixture.WaitFor(() => navigation.NavigationStack.Last() is CommentPage));
+            await AppFixture.OnUi(() => navigation.PopToRootAsync());
+
+            await Task<TelemetaryTrackingTask>().ExecuteAsync(new BackgroundTaskExecutionContext());
+            Assert.True(await AppFixture.WaitFor(() => AppFixture.ReceivedAsync("/api/telemetary").Result.Any(x => (string)x["JobId"] == "JOB-T41"), 40));
+        }
+    }
+}
