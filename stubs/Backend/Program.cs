@@ -176,6 +176,11 @@ namespace Backend
             app.MapGet("/_stub/jobs", () => Json(store.Jobs()));
             app.MapPost("/_stub/jobs", async (HttpRequest request) => Json(store.Upsert(Store.Parse(await new StreamReader(request.Body).ReadToEndAsync()).AsObject())));
             app.MapGet("/_stub/subscriptions", () => Json(store.Subscriptions()));
+            app.MapPost("/_stub/revoke", () =>
+            {
+                tokens.NotBefore = DateTimeOffset.UtcNow.ToUnixTimeSeconds() + 1;
+                return Json(new JsonObject());
+            });
 
             return app;
         }

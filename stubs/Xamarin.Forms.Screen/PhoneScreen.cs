@@ -26,7 +26,7 @@ namespace Xamarin.Forms.Screen
         public const string Help =
             "tap <number|text|AutomationId> [in row <n>] | type <number|placeholder|AutomationId> <text> | toggle <number|AutomationId>\n" +
             "tab <title> | back | answer <button|text|cancel>\n" +
-            "gps <lat> <lon> | gps off | gps on | network off | network on\n" +
+            "gps <lat> <lon> | gps off | gps on | location allow | location deny | network off | network on\n" +
             "push token <t> | push receive <json> | push open <id|json> | tray | tray tap <id> [action]\n" +
             "sleep | resume | quit | screen | help";
 
@@ -134,6 +134,13 @@ namespace Xamarin.Forms.Screen
                 ("answer", _) => Task.FromResult(Answer(rest)),
                 ("gps", "on" or "off") => Now(() => { DeviceState.LocationOn = verb == "on"; return $"location services {verb}"; }),
                 ("gps", _) => Now(() => { DeviceState.Location = new Location(Number(verb), Number(arg)); return $"position {rest}"; }),
+                ("location", "allow" or "deny") => Now(() =>
+                {
+                    var status = verb == "allow" ? PermissionStatus.Granted : PermissionStatus.Denied;
+                    DeviceState.SetPermission<Permissions.LocationWhenInUse>(status);
+                    DeviceState.SetPermission<Permissions.LocationAlways>(status);
+                    return $"location permission answered {status}";
+                }),
                 ("network", "on" or "off") => FormsHost.Ui.InvokeAsync(() => { DeviceState.SetNetwork(verb == "on" ? NetworkAccess.Internet : NetworkAccess.None); return $"network {verb}"; }),
                 ("push", "token") => Task.Run(() => { CrossPushNotification.SetToken(arg); return "push token set"; }),
                 ("push", "receive") => Task.Run(() => $"push {Receive(arg)} shown"),
