@@ -102,15 +102,23 @@ namespace Tests.Mobile
             }
 
             job.SetJobSteps(steps);
+            await PublishAsync(job);
+            var jobs = Resolve<IRepository<JobModel>>();
+            Assert.True(await WaitFor(() => jobs.GetList(null).Any(x => x.Id == id)), $"{id} never reached the app");
+            return jobs.GetList(null).Single(x => x.Id == id);
+        }
+
+        /// <summary>
+        /// Adds or changes the job on the backend and has the app sync.
+        /// </summary>
+        public async Task PublishAsync(JobModel job)
+        {
             using (var client = new HttpClient())
             {
                 (await client.PostAsync("http://127.0.0.1:5080/_stub/jobs", new StringContent(JsonConvert.SerializeObject(job)))).EnsureSuccessStatusCode();
             }
 
             await Resolve<ICommandDispatcher>().DispatchAsync(new SyncCommand { Automatic = false });
-            var jobs = Resolve<IRepository<JobModel>>();
-            Assert.True(await WaitFor(() => jobs.GetList(null).Any(x => x.Id == id)), $"{id} never reached the app");
-            return jobs.GetList(null).Single(x => x.Id == id);
         }
 
         /// <summary>

@@ -2,6 +2,10 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using Common.Background;
+using Common.Commands;
+using Contracts.Commands;
+using Mobile.Handlers.Assistant;
+using Shiny.Locations;
 using Contracts.Enumerations;
 using Contracts.Enumerations.Mobile;
 using Contracts.Models.Mobile;
@@ -47,8 +51,33 @@ namespace Tests.Mobile
             Assert.True(await AppFixture.WaitFor(() => navigation.NavigationStack.Last() is CommentPage));
             await AppFixture.OnUi(() => navigation.PopToRootAsync());
 
-            await Task<TelemetaryTrackingTask>().ExecuteAsync(new BackgroundTaskExecutionContext());
+            var telemetry = Task<TelemetaryTrackingTask>();
+            await telemetry.ExecuteAsync(new BackgroundTaskExecutionContext());
             Assert.True(await AppFixture.WaitFor(() => AppFixture.ReceivedAsync("/api/telemetary").Result.Any(x => (string)x["JobId"] == "JOB-T41"), 40));
+            Assert.Equal(TimeSpan.FromMinutes(15), telemetry.Period);
+
+            DeviceState.Location = new Location(-33.60, 18.90);
+            await telemetry.ExecuteAsync(new BackgroundTaskExecutionContext());
+            Assert.Equal(TimeSpan.FromMinutes(5), telemetry.Period);
+
+            await _app.Resolve<ICommandDispatcher>().DispatchAsync(new JobSaveCommand { Id = "JOB-T41", JobStatus = JobStatus.Completed, LastUpdated = DateTimeOffset.UtcNow });
+        }
+
+        [Fact]
+        public void The_assistant_heads_for_the_first_open_step_and_checks_its_radius()
+        {
+            var job = new JobModel { Id = "JOB-T43" };
+            job.SetJobSteps(
+                new LocationBasedJobStepDetail { Order = 0, Completed = true, Type = JobStepType.EnRouteToPackDepot, GpsCoordinates = "-33.70,18.90", ResolvedType = typeof(LocationBasedJobStepDetail) },
+                new LocationBasedJobStepDetail { Order = 1, Type = JobStepType.ArrivedAtPackDepot, GpsCoordinates = "-33.70,18.90", GpsRadius = "1", ResolvedType = typeof(LocationBasedJobStepDetail) },
+                new WeightCaptureJobStepDetailModel { Order = 2, Type = JobStepType.WeightCapture, ResolvedType = typeof(WeightCaptureJobStepDetailModel) });
+
+            var context = new AssistantContext(job, new Position(-33.705, 18.905), null);
+
+            Assert.Equal(0, context.SourceStep.JobStep.Order);
+            Assert.Equal(1, context.DestinationStep.JobStep.Order);
+            Assert.True(context.DestinationStep.IsInsideGeofence(context.CurrentPosition));
+            Assert.False(context.DestinationStep.IsInsideGeofence(new Position(-33.80, 18.90)));
         }
     }
 }

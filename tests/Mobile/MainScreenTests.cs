@@ -4,7 +4,10 @@ using System.Linq;
 using System.Threading.Tasks;
 using Common.Commands;
 using Common.Contracts.Accounts;
+using Contracts.Commands;
 using Contracts.Enumerations;
+using Contracts.Enumerations.Mobile;
+using Contracts.Models.Mobile;
 using Xamarin.Essentials;
 using Xamarin.Essentials.Stub;
 using Xunit;
@@ -91,6 +94,37 @@ namespace Tests.Mobile
 
             Assert.DoesNotContain(await AppFixture.ReceivedAsync("/api/Job"), x => (string)x["Id"] == "JOB-T15");
             Assert.True(await AppFixture.WaitFor(() => AppFixture.ReceivedAsync("/api/Job").Result.Any(x => (string)x["Id"] == "JOB-T15" && (int)x["JobStatus"] == 4), 60));
+        }
+
+        [Fact]
+        public async Task Cancel_resets_an_in_progress_job_only_while_none_of_its_steps_is_completed()
+        {
+            await _app.AddJobAsync("JOB-T16", JobStatus.InProgress, new DateTime(2027, 3, 5, 8, 0, 0),
+                new LocationBasedJobStepDetail { Title = "En route", Type = JobStepType.EnRouteToEmptyDepot, Name = "Depot T" });
+            Assert.True(await AppFixture.WaitFor(() => _app.Main.InProgressJob?.Id == "JOB-T16"));
+            await AppFixture.OnUi(() => _app.Main.CancelInProgressJobCommand.Execute(null));
+            Assert.True(await AppFixture.WaitFor(() => _app.Main.NewJobs.Any(x => x.Id == "JOB-T16") && _app.Main.InProgressJob == null));
+
+            await _app.AddJobAsync("JOB-T17", JobStatus.InProgress, new DateTime(2027, 3, 6, 8, 0, 0),
+                new LocationBasedJobStepDetail { Title = "En route", Type = JobStepType.EnRouteToEmptyDepot, Name = "Depot T", Completed = true });
+            Assert.True(await AppFixture.WaitFor(() => _app.Main.InProgressJob?.Id == "JOB-T17" && _app.Main.JobStarted));
+            await AppFixture.OnUi(() => _app.Main.CancelInProgressJobCommand.Execute(null));
+            await Task.Delay(1000);
+            Assert.Equal("JOB-T17", _app.Main.InProgressJob?.Id);
+
+            await _app.Resolve<ICommandDispatcher>().DispatchAsync(new JobSaveCommand { Id = "JOB-T17", JobStatus = JobStatus.Completed, LastUpdated = DateTimeOffset.UtcNow });
+        }
+
+        [Fact]
+        public async Task A_job_deleted_on_the_backend_disappears_after_the_sync()
+        {
+            var job = await _app.AddJobAsync("JOB-T18", JobStatus.New, new DateTime(2027, 3, 7, 8, 0, 0));
+            Assert.True(await AppFixture.WaitFor(() => _app.Main.NewJobs.Any(x => x.Id == "JOB-T18")));
+
+            job.Deleted = true;
+            await _app.PublishAsync(job);
+
+            Assert.True(await AppFixture.WaitFor(() => !_app.Main.NewJobs.Any(x => x.Id == "JOB-T18")));
         }
     }
 }

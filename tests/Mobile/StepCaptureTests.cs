@@ -29,7 +29,8 @@ namespace Tests.Mobile
 
         private Task<JobModel> AddCaptureJobAsync(string id) => _app.AddJobAsync(id, JobStatus.Accepted, new DateTime(2027, 4, 1, 8, 0, 0),
             new ContainerCaptureJobStepDetailModel { Title = "Container capture", Type = JobStepType.ContainerCapture, Name = "Depot T", GpsCoordinates = "-33.90,18.60" },
-            new LocationBasedJobStepDetail { Title = "En route to Farm T", Type = JobStepType.EnRouteToPackDepot, Name = "Farm T", GpsCoordinates = "-33.70,18.90" });
+            new LocationBasedJobStepDetail { Title = "En route to Farm T", Type = JobStepType.EnRouteToPackDepot, Name = "Farm T", GpsCoordinates = "-33.70,18.90" },
+            new WeightCaptureJobStepDetailModel { Title = "Weight capture", Type = JobStepType.WeightCapture, Name = "Farm T" });
 
         /// <summary>
         /// Shows the page as the app navigates to it and waits until its view model has bound.
@@ -69,6 +70,7 @@ namespace Tests.Mobile
             var sent = (await AppFixture.ReceivedAsync("/api/JobStepDetail/JOB-T21-0")).Last();
             Assert.Equal("SL-9", (string)sent["SealNumber"]);
             Assert.Equal("-33.9,18.6", (string)sent["DeviceGpsLocation"]);
+            Assert.True(await AppFixture.WaitFor(() => AppFixture.ReceivedAsync("/api/JobStepDetail/JOB-T21-2").Result.Any(x => (decimal)x["Tare"] == 3800)), "the tare did not reach the weight step");
             await AppFixture.OnUi(() => _app.App.MainPage.Navigation.PopToRootAsync());
         }
 
@@ -99,10 +101,51 @@ namespace Tests.Mobile
         }
 
         [Fact]
+        public async Task An_empty_number_a_tare_over_5000_a_long_comment_and_location_off_are_refused()
+        {
+            var job = await AddCaptureJobAsync("JOB-T24");
+            var capture = new CommentPage(job, "JOB-T24-0");
+            var captureModel = await ShowAsync<CommentViewModel>(capture, x => x.HasContainerNumber);
+            var tare = Elements(capture).OfType<Entry>().Single(x => x.Behaviors.OfType<global::Mobile.Behaviors.MaximumValueEntryBehavior>().Any(b => b.Maximum == 5000));
+            await AppFixture.OnUi(() =>
+            {
+                tare.Text = "600";
+                tare.Text = "6000";
+                captureModel.SaveCommentCommand.Execute(null);
+            });
+            Assert.Equal("600", tare.Text);
+            Assert.True(await AppFixture.WaitFor(() => MessageFor(capture, "ContainerNumber") == "Container Number is required", 20));
+            await AppFixture.OnUi(() => _app.App.MainPage.Navigation.PopToRootAsync());
+
+            DeviceState.LocationOn = false;
+            try
+            {
+                var comment = new CommentPage(job, "JOB-T24-1");
+                var commentModel = await ShowAsync<CommentViewModel>(comment, x => x.HasComment);
+                await AppFixture.OnUi(() =>
+                {
+                    commentModel.Step.Comment = new string('x', 250);
+                    commentModel.SaveCommentCommand.Execute(null);
+                });
+                Assert.True(await AppFixture.WaitFor(() => MessageFor(comment, "DeviceGpsLocation") != null, 40));
+                Assert.Equal("Please turn on location services", MessageFor(comment, "DeviceGpsLocation"));
+                Assert.Equal("Comment is too long", MessageFor(comment, "Comment"));
+            }
+            finally
+            {
+                DeviceState.LocationOn = true;
+            }
+
+            Assert.Empty(await AppFixture.ReceivedAsync("/api/JobStepDetail/JOB-T24-0"));
+            Assert.Empty(await AppFixture.ReceivedAsync("/api/JobStepDetail/JOB-T24-1"));
+            await AppFixture.OnUi(() => _app.App.MainPage.Navigation.PopToRootAsync());
+        }
+
+        [Fact]
         public async Task The_checklist_opens_a_step_only_after_the_one_before_it()
         {
             var job = await AddCaptureJobAsync("JOB-T23");
-            var viewModel = await ShowAsync<StepChecklistViewModel>(new StepChecklistPage(job), x => x.Steps.Count == 2);
+            var viewModel = await ShowAsync<StepChecklistViewModel>(new StepChecklistPage(job), x => x.Steps.Count == 3);
             var navigation = _app.App.MainPage.Navigation;
 
             await AppFixture.OnUi(() => viewModel.NavigateToCommentPageCommand.Execute(viewModel.Steps[1]));
