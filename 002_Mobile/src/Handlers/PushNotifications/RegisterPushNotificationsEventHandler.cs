@@ -253,11 +253,13 @@ namespace Mobile.Handlers.PushNotifications
         static bool enabled;
         public Task HandleAsync(SignInEvent raisedEvent)
         {
+            // Kept even before push is enabled: the first sign-in runs while the start is still
+            // being handled, and a later token refresh subscribes with this account.
+            _account = raisedEvent.Account;
             if (!enabled)
             {
                 return Task.CompletedTask;
             }
-            _account = raisedEvent.Account;
             return RegisterBackend();
         }
 
