@@ -134,6 +134,19 @@ namespace Tests.Mobile
         }
 
         /// <summary>
+        /// Shows the page as the app navigates to it and waits until its view model has bound.
+        /// </summary>
+        public async Task<T> ShowAsync<T>(Page page, Func<T, bool> ready)
+        {
+            await OnUi(() => App.MainPage.Navigation.PushAsync(page));
+            var viewModel = (T)page.BindingContext;
+            Assert.True(await WaitFor(() => ready(viewModel)));
+            return viewModel;
+        }
+
+        public Task HomeAsync() => OnUi(() => App.MainPage.Navigation.PopToRootAsync());
+
+        /// <summary>
         /// Runs the action on the UI thread, as a tap would.
         /// </summary>
         public static Task OnUi(Action action) => FormsHost.Ui.InvokeAsync(action);

@@ -26,15 +26,6 @@ namespace Tests.Mobile
             _app.Activate();
         }
 
-        private async Task<T> ShowAsync<T>(Page page, Func<T, bool> ready)
-        {
-            await AppFixture.OnUi(() => _app.App.MainPage.Navigation.PushAsync(page));
-            var viewModel = (T)page.BindingContext;
-            Assert.True(await AppFixture.WaitFor(() => ready(viewModel)));
-            return viewModel;
-        }
-
-        private Task Home() => AppFixture.OnUi(() => _app.App.MainPage.Navigation.PopToRootAsync());
 
         [Fact]
         public async Task Sharing_the_load_checks_the_address_and_posts_the_load()
@@ -42,7 +33,7 @@ namespace Tests.Mobile
             var job = await _app.AddJobAsync("JOB-T31", JobStatus.Accepted, new DateTime(2027, 5, 1, 8, 0, 0),
                 new ContainerCaptureJobStepDetailModel { Title = "Container capture", Type = JobStepType.ContainerCapture, Completed = true, ContainerNumber = "CSQU3054383", SealNumber = "SL-5", Tare = 3000 });
             var page = new ShareCurrentLoadPage(job);
-            var viewModel = await ShowAsync<ShareCurrentLoadViewModel>(page, x => x.Driver != null);
+            var viewModel = await _app.ShowAsync<ShareCurrentLoadViewModel>(page, x => x.Driver != null);
             var recipient = ((StackLayout)((ScrollView)page.Content).Content).Children.OfType<Entry>().First().Behaviors.OfType<ValidationBehavior>().Single();
 
             await AppFixture.OnUi(() =>
@@ -62,7 +53,7 @@ namespace Tests.Mobile
             Assert.Equal("CSQU3054383", (string)sent["ContainerNumber"]);
             Assert.Equal("Thabo Mokoena", (string)sent["Driver"]);
             Assert.Equal("Container capture", (string)sent["CurrentStatus"]);
-            await Home();
+            await _app.HomeAsync();
         }
 
         [Fact]
@@ -77,7 +68,7 @@ namespace Tests.Mobile
                 new JobStepDetailModel { Type = JobStepType.ContainerSealLocked, Completed = true, CompletedDate = new DateTime(2026, 12, 16, 11, 45, 0), ResolvedType = typeof(JobStepDetailModel) },
                 new JobStepDetailModel { Type = JobStepType.ArrivedAtTerminal, Completed = true, CompletedDate = new DateTime(2026, 12, 16, 13, 10, 0, DateTimeKind.Utc), ResolvedType = typeof(JobStepDetailModel) });
 
-            var viewModel = await ShowAsync<CompletedJobDetailViewModel>(new CompletedJobDetailPage(job), x => x.TotalTime != null);
+            var viewModel = await _app.ShowAsync<CompletedJobDetailViewModel>(new CompletedJobDetailPage(job), x => x.TotalTime != null);
 
             Assert.Equal("CSQU3054383", viewModel.ContainerNumber);
             Assert.Equal("SL-7", viewModel.SealNumber);
@@ -86,7 +77,7 @@ namespace Tests.Mobile
             Assert.Equal(22000, viewModel.TotalWeight);
             Assert.Equal(("Farm A", 13750m), (viewModel.PackDepot1Label, viewModel.PackDepot1Weight));
             Assert.Equal(("Farm B", 22000m), (viewModel.PackDepot2Label, viewModel.PackDepot2Weight));
-            await Home();
+            await _app.HomeAsync();
         }
 
         [Fact]
@@ -99,21 +90,21 @@ namespace Tests.Mobile
             Assert.True(await AppFixture.WaitFor(() => commands.GetList(null).Any(x => x.DispatchedOn != null && Newtonsoft.Json.JsonConvert.SerializeObject(x.CommandInstance).Contains("JOB-T33"))));
             var sent = commands.GetList(null).First(x => x.DispatchedOn != null && Newtonsoft.Json.JsonConvert.SerializeObject(x.CommandInstance).Contains("JOB-T33"));
 
-            var viewModel = await ShowAsync<SyncCommandsViewModel>(new SyncCommandsPage(), x => x.Commands.Any(c => c.Identifier == sent.Identifier));
+            var viewModel = await _app.ShowAsync<SyncCommandsViewModel>(new SyncCommandsPage(), x => x.Commands.Any(c => c.Identifier == sent.Identifier));
             var refused = await _app.Resolve<ICommandDispatcher>().DispatchAsync(new RestCommandDeleteCommand { Id = sent.Identifier });
             var unknown = await _app.Resolve<ICommandDispatcher>().DispatchAsync(new RestCommandDeleteCommand { Id = Guid.NewGuid() });
 
             Assert.Contains(refused.Validation, x => x.Message == "Command is already dispatched");
             Assert.Contains(unknown.Validation, x => x.Message == "Command not found");
             Assert.Contains(commands.GetList(null), x => x.Identifier == sent.Identifier);
-            await Home();
+            await _app.HomeAsync();
         }
 
         [Fact]
         public async Task Signing_out_removes_the_account_and_the_local_data_until_the_next_sign_in()
         {
             Assert.True(await AppFixture.WaitFor(() => _app.Main.NewJobs?.Any() == true));
-            var viewModel = await ShowAsync<ProfileViewModel>(new ProfilePage(), x => x.FullName != null);
+            var viewModel = await _app.ShowAsync<ProfileViewModel>(new ProfilePage(), x => x.FullName != null);
             Assert.Equal("Thabo Mokoena", viewModel.FullName);
             Assert.Matches(@"^AlbeRa Version: \d+\.\d+\.\d+\.\d+$", viewModel.Version);
 
@@ -121,7 +112,7 @@ namespace Tests.Mobile
             Assert.True(await AppFixture.WaitFor(() => commands.GetList(null).All(x => x.DispatchedOn != null)), "commands still wait in the queue");
             await AppFixture.OnUi(() => viewModel.LogOutCommand.Execute(null));
             Assert.True(await AppFixture.WaitFor(() => !viewModel.SignedIn && !_app.Resolve<IRepository<JobModel>>().GetList(null).Any()));
-            await Home();
+            await _app.HomeAsync();
             Assert.True(await AppFixture.WaitFor(() => _app.Main.NewJobs?.Any() != true));
 
             await AppFixture.OnUi(() => viewModel.LoginCommand.Execute(null));

@@ -32,16 +32,6 @@ namespace Tests.Mobile
             new LocationBasedJobStepDetail { Title = "En route to Farm T", Type = JobStepType.EnRouteToPackDepot, Name = "Farm T", GpsCoordinates = "-33.70,18.90" },
             new WeightCaptureJobStepDetailModel { Title = "Weight capture", Type = JobStepType.WeightCapture, Name = "Farm T" });
 
-        /// <summary>
-        /// Shows the page as the app navigates to it and waits until its view model has bound.
-        /// </summary>
-        private async Task<T> ShowAsync<T>(Page page, Func<T, bool> ready)
-        {
-            await AppFixture.OnUi(() => _app.App.MainPage.Navigation.PushAsync(page));
-            var viewModel = (T)page.BindingContext;
-            Assert.True(await AppFixture.WaitFor(() => ready(viewModel)));
-            return viewModel;
-        }
 
         private static IEnumerable<Element> Elements(Element element) =>
             new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(Elements));
@@ -54,7 +44,7 @@ namespace Tests.Mobile
         {
             var job = await AddCaptureJobAsync("JOB-T21");
             var page = new CommentPage(job, "JOB-T21-0");
-            var viewModel = await ShowAsync<CommentViewModel>(page, x => x.HasContainerNumber);
+            var viewModel = await _app.ShowAsync<CommentViewModel>(page, x => x.HasContainerNumber);
 
             await AppFixture.OnUi(() =>
             {
@@ -71,7 +61,7 @@ namespace Tests.Mobile
             Assert.Equal("SL-9", (string)sent["SealNumber"]);
             Assert.Equal("-33.9,18.6", (string)sent["DeviceGpsLocation"]);
             Assert.True(await AppFixture.WaitFor(() => AppFixture.ReceivedAsync("/api/JobStepDetail/JOB-T21-2").Result.Any(x => (decimal)x["Tare"] == 3800)), "the tare did not reach the weight step");
-            await AppFixture.OnUi(() => _app.App.MainPage.Navigation.PopToRootAsync());
+            await _app.HomeAsync();
         }
 
         [Fact]
@@ -79,7 +69,7 @@ namespace Tests.Mobile
         {
             var job = await AddCaptureJobAsync("JOB-T22");
             var page = new CommentPage(job, "JOB-T22-0");
-            var viewModel = await ShowAsync<CommentViewModel>(page, x => x.HasContainerNumber);
+            var viewModel = await _app.ShowAsync<CommentViewModel>(page, x => x.HasContainerNumber);
 
             await AppFixture.OnUi(() =>
             {
@@ -97,7 +87,7 @@ namespace Tests.Mobile
             Assert.Equal("Temperature Recording Device is required", MessageFor(page, "TemperatureRecordingDevice"));
             Assert.False(viewModel.Step.Completed);
             Assert.Empty(await AppFixture.ReceivedAsync("/api/JobStepDetail/JOB-T22-0"));
-            await AppFixture.OnUi(() => _app.App.MainPage.Navigation.PopToRootAsync());
+            await _app.HomeAsync();
         }
 
         [Fact]
@@ -105,7 +95,7 @@ namespace Tests.Mobile
         {
             var job = await AddCaptureJobAsync("JOB-T24");
             var capture = new CommentPage(job, "JOB-T24-0");
-            var captureModel = await ShowAsync<CommentViewModel>(capture, x => x.HasContainerNumber);
+            var captureModel = await _app.ShowAsync<CommentViewModel>(capture, x => x.HasContainerNumber);
             var tare = Elements(capture).OfType<Entry>().Single(x => x.Behaviors.OfType<global::Mobile.Behaviors.MaximumValueEntryBehavior>().Any(b => b.Maximum == 5000));
             await AppFixture.OnUi(() =>
             {
@@ -115,13 +105,13 @@ namespace Tests.Mobile
             });
             Assert.Equal("600", tare.Text);
             Assert.True(await AppFixture.WaitFor(() => MessageFor(capture, "ContainerNumber") == "Container Number is required", 20));
-            await AppFixture.OnUi(() => _app.App.MainPage.Navigation.PopToRootAsync());
+            await _app.HomeAsync();
 
             DeviceState.LocationOn = false;
             try
             {
                 var comment = new CommentPage(job, "JOB-T24-1");
-                var commentModel = await ShowAsync<CommentViewModel>(comment, x => x.HasComment);
+                var commentModel = await _app.ShowAsync<CommentViewModel>(comment, x => x.HasComment);
                 await AppFixture.OnUi(() =>
                 {
                     commentModel.Step.Comment = new string('x', 250);
@@ -138,14 +128,14 @@ namespace Tests.Mobile
 
             Assert.Empty(await AppFixture.ReceivedAsync("/api/JobStepDetail/JOB-T24-0"));
             Assert.Empty(await AppFixture.ReceivedAsync("/api/JobStepDetail/JOB-T24-1"));
-            await AppFixture.OnUi(() => _app.App.MainPage.Navigation.PopToRootAsync());
+            await _app.HomeAsync();
         }
 
         [Fact]
         public async Task The_checklist_opens_a_step_only_after_the_one_before_it()
         {
             var job = await AddCaptureJobAsync("JOB-T23");
-            var viewModel = await ShowAsync<StepChecklistViewModel>(new StepChecklistPage(job), x => x.Steps.Count == 3);
+            var viewModel = await _app.ShowAsync<StepChecklistViewModel>(new StepChecklistPage(job), x => x.Steps.Count == 3);
             var navigation = _app.App.MainPage.Navigation;
 
             await AppFixture.OnUi(() => viewModel.NavigateToCommentPageCommand.Execute(viewModel.Steps[1]));
