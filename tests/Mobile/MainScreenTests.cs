@@ -97,10 +97,12 @@ namespace Tests.Mobile
         }
 
         [Fact]
-        public async Task Cancel_resets_an_in_progress_job_only_while_none_of_its_steps_is_completed()
+        public async Task Reopen_and_cancel_reset_an_in_progress_job_only_while_none_of_its_steps_is_completed()
         {
-            await _app.AddJobAsync("JOB-T16", JobStatus.InProgress, new DateTime(2027, 3, 5, 8, 0, 0),
+            await _app.AddJobAsync("JOB-T16", JobStatus.Completed, new DateTime(2027, 3, 5, 8, 0, 0),
                 new LocationBasedJobStepDetail { Title = "En route", Type = JobStepType.EnRouteToEmptyDepot, Name = "Depot T" });
+            Assert.True(await AppFixture.WaitFor(() => _app.Main.CompletedJobs.Any(x => x.Id == "JOB-T16") && _app.Main.InProgressJob == null));
+            await AppFixture.OnUi(() => _app.Main.ReopenCompletedJobCommand.Execute(_app.Main.CompletedJobs.Single(x => x.Id == "JOB-T16")));
             Assert.True(await AppFixture.WaitFor(() => _app.Main.InProgressJob?.Id == "JOB-T16"));
             await AppFixture.OnUi(() => _app.Main.CancelInProgressJobCommand.Execute(null));
             Assert.True(await AppFixture.WaitFor(() => _app.Main.NewJobs.Any(x => x.Id == "JOB-T16") && _app.Main.InProgressJob == null));
