@@ -54,6 +54,7 @@ namespace Tests.Mobile
             var telemetry = Task<TelemetaryTrackingTask>();
             await telemetry.ExecuteAsync(new BackgroundTaskExecutionContext());
             Assert.True(await AppFixture.WaitFor(() => AppFixture.ReceivedAsync("/api/telemetary").Result.Any(x => (string)x["JobId"] == "JOB-T41"), 40));
+            await telemetry.ExecuteAsync(new BackgroundTaskExecutionContext());
             Assert.Equal(TimeSpan.FromMinutes(15), telemetry.Period);
 
             DeviceState.Location = new Location(-33.60, 18.90);
@@ -78,6 +79,51 @@ namespace Tests.Mobile
             Assert.Equal(1, context.DestinationStep.JobStep.Order);
             Assert.True(context.DestinationStep.IsInsideGeofence(context.CurrentPosition));
             Assert.False(context.DestinationStep.IsInsideGeofence(new Position(-33.80, 18.90)));
+        }
+
+        public class CountingTask : IRecurringBackgroundTask
+        {
+            public CountingTask(TimeSpan period, bool runOnForeground = true)
+            {
+                Period = period;
+                RunOnForeground = runOnForeground;
+            }
+
+            public int Runs { get; private set; }
+
+            public TimeSpan? Period { get; set; }
+
+            public bool RunOnForeground { get; }
+
+            public System.Threading.Tasks.Task ExecuteAsync(BackgroundTaskExecutionContext context)
+            {
+                Runs++;
+                return System.Threading.Tasks.Task.CompletedTask;
+            }
+        }
+
+        [Fact]
+        public async Task The_runner_runs_each_task_when_its_period_is_due_and_stops_on_sleep()
+        {
+            // The runner is process-wide: the app's own start must be over, and its tasks run again after.
+            Assert.True(await AppFixture.WaitFor(() => _app.Main.NewJobs?.Any() == true));
+            var due = new CountingTask(TimeSpan.FromMilliseconds(50));
+            var notDue = new CountingTask(TimeSpan.FromMinutes(10));
+            var backgroundOnly = new CountingTask(TimeSpan.FromMilliseconds(50), runOnForeground: false);
+
+            await new BackgroundTaskRunner(new IBackgroundTask[] { due, notDue, backgroundOnly }).Start();
+            await System.Threading.Tasks.Task.Delay(400);
+            due.Period = TimeSpan.FromMinutes(10);
+            await System.Threading.Tasks.Task.Delay(100);
+            var runs = due.Runs;
+            BackgroundTaskRunner.Stop();
+
+            Assert.InRange(runs, 2, 10);
+            Assert.Equal(0, notDue.Runs);
+            Assert.Equal(0, backgroundOnly.Runs);
+            await System.Threading.Tasks.Task.Delay(200);
+            Assert.Equal(runs, due.Runs);
+            await new BackgroundTaskRunner(_app.Resolve<System.Collections.Generic.IEnumerable<IBackgroundTask>>()).Start();
         }
     }
 }

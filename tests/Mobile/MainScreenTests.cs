@@ -106,15 +106,23 @@ namespace Tests.Mobile
             Assert.True(await AppFixture.WaitFor(() => _app.Main.InProgressJob?.Id == "JOB-T16"));
             await AppFixture.OnUi(() => _app.Main.CancelInProgressJobCommand.Execute(null));
             Assert.True(await AppFixture.WaitFor(() => _app.Main.NewJobs.Any(x => x.Id == "JOB-T16") && _app.Main.InProgressJob == null));
+            // Until the reset reaches the backend, a pull sync may bring back the reopened state.
+            Assert.True(await AppFixture.WaitFor(() => AppFixture.ReceivedAsync("/api/Job").Result.Any(x => (string)x["Id"] == "JOB-T16" && (int)x["JobStatus"] == 0)));
+            Assert.True(await AppFixture.WaitFor(() => _app.Main.NewJobs.Any(x => x.Id == "JOB-T16") && _app.Main.InProgressJob == null));
 
             await _app.AddJobAsync("JOB-T17", JobStatus.InProgress, new DateTime(2027, 3, 6, 8, 0, 0),
                 new LocationBasedJobStepDetail { Title = "En route", Type = JobStepType.EnRouteToEmptyDepot, Name = "Depot T", Completed = true });
-            Assert.True(await AppFixture.WaitFor(() => _app.Main.InProgressJob?.Id == "JOB-T17" && _app.Main.JobStarted));
-            await AppFixture.OnUi(() => _app.Main.CancelInProgressJobCommand.Execute(null));
-            await Task.Delay(1000);
-            Assert.Equal("JOB-T17", _app.Main.InProgressJob?.Id);
-
-            await _app.Resolve<ICommandDispatcher>().DispatchAsync(new JobSaveCommand { Id = "JOB-T17", JobStatus = JobStatus.Completed, LastUpdated = DateTimeOffset.UtcNow });
+            try
+            {
+                Assert.True(await AppFixture.WaitFor(() => _app.Main.InProgressJob?.Id == "JOB-T17" && _app.Main.JobStarted));
+                await AppFixture.OnUi(() => _app.Main.CancelInProgressJobCommand.Execute(null));
+                await Task.Delay(1000);
+                Assert.Equal("JOB-T17", _app.Main.InProgressJob?.Id);
+            }
+            finally
+            {
+                await _app.Resolve<ICommandDispatcher>().DispatchAsync(new JobSaveCommand { Id = "JOB-T17", JobStatus = JobStatus.Completed, LastUpdated = DateTimeOffset.UtcNow });
+            }
         }
 
         [Fact]
