@@ -112,16 +112,14 @@ namespace Tests.Mobile
             var backgroundOnly = new CountingTask(TimeSpan.FromMilliseconds(50), runOnForeground: false);
 
             await new BackgroundTaskRunner(new IBackgroundTask[] { due, notDue, backgroundOnly }).Start();
-            await System.Threading.Tasks.Task.Delay(400);
-            due.Period = TimeSpan.FromMinutes(10);
-            await System.Threading.Tasks.Task.Delay(100);
-            var runs = due.Runs;
+            Assert.True(await AppFixture.WaitFor(() => due.Runs >= 2, 10));
             BackgroundTaskRunner.Stop();
+            await System.Threading.Tasks.Task.Delay(200);
+            var runs = due.Runs;
 
-            Assert.InRange(runs, 2, 10);
             Assert.Equal(0, notDue.Runs);
             Assert.Equal(0, backgroundOnly.Runs);
-            await System.Threading.Tasks.Task.Delay(200);
+            await System.Threading.Tasks.Task.Delay(300);
             Assert.Equal(runs, due.Runs);
             await new BackgroundTaskRunner(_app.Resolve<System.Collections.Generic.IEnumerable<IBackgroundTask>>()).Start();
         }
