@@ -36,8 +36,11 @@ namespace Tests.Mobile
         private static IEnumerable<Element> Elements(Element element) =>
             new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(Elements));
 
-        private static string MessageFor(Page page, string field) =>
-            Elements(page).OfType<View>().SelectMany(x => x.Behaviors).OfType<ValidationBehavior>().Single(x => x.ValidationFieldName == field).Message;
+        /// <summary>
+        /// Read on the UI thread, which changes the page.
+        /// </summary>
+        private static string MessageFor(Page page, string field) => global::Xamarin.Forms.Host.FormsHost.Ui.InvokeAsync(() =>
+            Elements(page).OfType<View>().SelectMany(x => x.Behaviors).OfType<ValidationBehavior>().Single(x => x.ValidationFieldName == field).Message).GetAwaiter().GetResult();
 
         [Fact]
         public async Task A_valid_container_capture_completes_the_step_and_posts_it()
