@@ -148,27 +148,14 @@ namespace Common.ViewModels
         /// </summary>
         protected async Task<T> PerformTaskAsync<T>(Func<Task<T>> task, bool blocking, string loadingText)
         {
-            var dialogs = blocking ? this.GetService<IDialogService>() : null;
             try
             {
-                if (dialogs != null)
-                {
-                    await dialogs.ShowLoadingAsync(loadingText);
-                }
-
-                return await task();
+                return await this.Blocking(blocking, task, loadingText);
             }
             catch (Exception e)
             {
                 Common.Logging.LoggingManager.LogError<BaseViewModel<TView>>(loadingText, e);
                 return default(T);
-            }
-            finally
-            {
-                if (dialogs != null)
-                {
-                    await dialogs.HideLoadingAsync();
-                }
             }
         }
 

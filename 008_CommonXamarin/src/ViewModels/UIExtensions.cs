@@ -41,12 +41,12 @@ namespace Common.ViewModels
             return source.Blocking(blocking, () => source.GetService<ICommandDispatcher>().DispatchAsync(command));
         }
 
-        private static async Task<T> Blocking<T>(this IHasUIExtensions source, bool blocking, Func<Task<T>> action)
+        internal static async Task<T> Blocking<T>(this IHasUIExtensions source, bool blocking, Func<Task<T>> action, string loadingText = null)
         {
             var dialogs = blocking ? source.GetService<IDialogService>() : null;
             if (dialogs != null)
             {
-                await dialogs.ShowLoadingAsync();
+                await dialogs.ShowLoadingAsync(loadingText);
             }
 
             try
