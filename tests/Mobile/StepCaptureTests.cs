@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using Common;
 using Common.Behaviors;
 using Contracts.Enumerations;
 using Contracts.Enumerations.Mobile;
@@ -148,6 +149,22 @@ namespace Tests.Mobile
             await AppFixture.OnUi(() => viewModel.NavigateToCommentPageCommand.Execute(viewModel.Steps[0]));
             Assert.True(await AppFixture.WaitFor(() => navigation.NavigationStack.Last() is CommentPage));
             await AppFixture.OnUi(() => navigation.PopToRootAsync());
+        }
+
+        [Fact]
+        public async Task A_newer_copy_of_the_open_job_from_a_sync_replaces_the_one_the_checklist_shows()
+        {
+            var job = await AddCaptureJobAsync("JOB-T25");
+            var viewModel = await _app.ShowAsync<StepChecklistViewModel>(new StepChecklistPage(job), x => x.Steps.Count == 3);
+
+            var newer = _app.Resolve<IRepository<JobModel>>().GetList(null).Single(x => x.Id == "JOB-T25");
+            var steps = newer.GetJobSteps().ToArray();
+            steps[0].Completed = true;
+            newer.SetJobSteps(steps);
+            await _app.PublishAsync(newer);
+
+            Assert.True(await AppFixture.WaitFor(() => viewModel.Job != job && viewModel.Steps[0].Completed), "the checklist kept the stale job");
+            await _app.HomeAsync();
         }
     }
 }

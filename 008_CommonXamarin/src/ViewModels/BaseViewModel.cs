@@ -69,7 +69,7 @@ namespace Common.ViewModels
         {
             lock (_properties)
             {
-                if (_properties.TryGetValue(name, out var old) && Equals(old, value))
+                if (_properties.TryGetValue(name, out var old) && (ReferenceEquals(old, value) || (value is ValueType || value is string) && Equals(old, value)))
                 {
                     return;
                 }
