@@ -46,13 +46,15 @@ namespace Mobile
 
         /// <summary>
         /// Passing true to the query is taken as given; a sign-in command is issued only when no
-        /// current account comes back.
+        /// current account comes back. A stored account is announced as signed in, so its sync starts.
         /// </summary>
         async Task EnsureLogin()
         {
             var account = await this.DispatchQueryAsync<CurrentAccountQuery, Account>(new CurrentAccountQuery(), true);
             if (account == null)
                 await this.DispatchCommandAsync(new SignInCommand());
+            else
+                await this.RaiseEventAsync(new SignInEvent { Account = account });
         }
 
         /// <summary>

@@ -12,7 +12,8 @@ namespace Xamarin.Essentials.Stub
     public static class DeviceState
     {
         private static readonly Dictionary<Type, PermissionStatus> Answers = new Dictionary<Type, PermissionStatus>();
-        private static readonly HashSet<Type> Asked = new HashSet<Type>();
+        // The status each permission got when it was last requested, kept with the app's data as the phone keeps it for the app.
+        private static readonly KeyValueFile Asked = new KeyValueFile("permissions.json");
 
         /// <summary>
         /// The phone's way out to the network, for the host to make the default proxy of its HTTP
@@ -56,7 +57,7 @@ namespace Xamarin.Essentials.Stub
 
         /// <summary>
         /// The answer the user gives for a permission (Granted unless set), and its status once asked;
-        /// a permission not asked for yet is Unknown.
+        /// a permission not asked for yet is Unknown. The status is remembered across starts.
         /// </summary>
         public static void SetPermission<TPermission>(PermissionStatus status)
             where TPermission : Permissions.BasePermission
@@ -73,20 +74,19 @@ namespace Xamarin.Essentials.Stub
             {
                 if (request)
                 {
-                    Asked.Add(permission);
-                }
-                else if (!Asked.Contains(permission))
-                {
-                    return PermissionStatus.Unknown;
+                    var answer = Answers.TryGetValue(permission, out var status) ? status : PermissionStatus.Granted;
+                    Asked.Set(permission.Name, answer.ToString());
+                    return answer;
                 }
 
-                return Answers.TryGetValue(permission, out var status) ? status : PermissionStatus.Granted;
+                var stored = Asked.Get(permission.Name);
+                return stored == null ? PermissionStatus.Unknown : (PermissionStatus)Enum.Parse(typeof(PermissionStatus), stored);
             }
         }
 
         /// <summary>
-        /// Back to the defaults: Internet over WiFi, every permission granted, no location, location on, empty clipboard.
-        /// Stored preferences and secure storage are kept.
+        /// Back to the defaults: Internet over WiFi, every permission granted when asked, no location, location on,
+        /// empty clipboard. Stored preferences, secure storage and permission statuses are kept.
         /// </summary>
         public static void Reset()
         {
@@ -94,7 +94,6 @@ namespace Xamarin.Essentials.Stub
             lock (Answers)
             {
                 Answers.Clear();
-                Asked.Clear();
             }
             Location = null;
             LocationOn = true;

@@ -23,9 +23,11 @@ namespace Xamarin.Forms.Host
         }
 
         /// <summary>
-        /// Exceptions thrown by posted work (e.g. async void handlers), kept instead of ending the thread.
+        /// Raised on this thread with an exception that escapes posted work (e.g. an async void handler).
+        /// As on Android, that ends the app: the thread runs nothing more. The host decides what
+        /// else ends with it; the console start ends the process.
         /// </summary>
-        public ConcurrentQueue<Exception> UnhandledExceptions { get; } = new ConcurrentQueue<Exception>();
+        public event Action<Exception> Crashed;
 
         /// <summary>
         /// True when called on the UI thread.
@@ -100,7 +102,8 @@ namespace Xamarin.Forms.Host
                 }
                 catch (Exception ex)
                 {
-                    UnhandledExceptions.Enqueue(ex);
+                    Crashed?.Invoke(ex);
+                    return;
                 }
                 finally
                 {

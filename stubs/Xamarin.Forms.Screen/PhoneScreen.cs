@@ -33,7 +33,6 @@ namespace Xamarin.Forms.Screen
         private readonly INotificationManager _notifications;
         private readonly List<Dialog> _dialogs = new List<Dialog>();
         private HashSet<ToastConfig> _seenToasts = new HashSet<ToastConfig>();
-        private int _seenErrors;
         private int _lastPush;
 
         /// <summary>Call after FormsHost.Init; notifications is the tray that `tray` lists and taps (optional).</summary>
@@ -48,7 +47,7 @@ namespace Xamarin.Forms.Screen
         /// <summary>Told "sleep", "resume" or "quit" when typed, on the caller's thread; the caller sends them to the app.</summary>
         public Action<string> Lifecycle { get; set; }
 
-        /// <summary>What the screen shows now, then the toasts and app errors that came since the last render.</summary>
+        /// <summary>What the screen shows now, then the toasts that came since the last render.</summary>
         public string Render() => Snapshot() switch { var (body, news) => body + news };
 
         /// <summary>Performs one command line, waits briefly for the UI thread to settle, and gives a short result or error message.</summary>
@@ -69,11 +68,19 @@ namespace Xamarin.Forms.Screen
 
         /// <summary>
         /// Prints the screen, then runs typed commands until quit or the end of input, printing each result and the
-        /// screen after it, and the screen again whenever it changes (checked every 300 ms).
+        /// screen after it, and the screen again whenever it changes (checked every 300 ms). An exception that
+        /// escapes the app's main-thread work is printed and ends the process with exit code 1, as the phone
+        /// closes a crashed app.
         /// </summary>
         public async Task RunAsync(TextReader input, TextWriter output, Action<string> onLifecycle)
         {
             Lifecycle = onLifecycle;
+            FormsHost.Ui.Crashed += ex =>
+            {
+                output.Write($"-- app error: {ex.GetType().Name}: {ex.Message}\n-- the app has ended\n");
+                output.Flush();
+                Environment.Exit(1);
+            };
             string shown = null;
             void Show(bool always)
             {
@@ -167,9 +174,7 @@ namespace Xamarin.Forms.Screen
             var toasts = UserDialogs.Instance.Toasts;
             var news = string.Concat(toasts.Where(t => !_seenToasts.Contains(t)).Select(t => $"-- toast: {t.Message}\n"));
             _seenToasts = new HashSet<ToastConfig>(toasts);
-            var errors = FormsHost.Ui.UnhandledExceptions.Skip(_seenErrors).ToList();
-            _seenErrors += errors.Count;
-            return (body.ToString(), news + string.Concat(errors.Select(e => $"-- app error: {e.GetType().Name}: {e.Message}\n")));
+            return (body.ToString(), news);
         }
 
         private static string Tap(string rest)
