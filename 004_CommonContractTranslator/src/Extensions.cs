@@ -28,11 +28,9 @@ namespace Common.ContractTranslator
                         // overwrites the earlier one.
                         if (!jsonItems.ContainsKey(key)) jsonItems.Add(key, null);
 
-                        // Reads the token right after the name and stores its Value; for a nested
-                        // object or array that is the start token, whose Value is null, so nested
-                        // content is not carried over and its inner property names are collected
-                        // as flat keys.
-                        if (jr.Read()) jsonItems[key] = jr.Value;
+                        // Reads the whole value after the name, a nested object or array included,
+                        // so only top-level names are collected and renamed.
+                        if (jr.Read()) jsonItems[key] = JToken.ReadFrom(jr);
                     }
                 }
             }
@@ -47,7 +45,7 @@ namespace Common.ContractTranslator
                 var mapKeyTemp1 = writeKey == null ? key : writeKey;
 
                 jsonWriter.WritePropertyName(mapKeyTemp1);
-                jsonWriter.WriteValue(jsonItems[key]);
+                ((JToken)jsonItems[key]).WriteTo(jsonWriter);
             }
             jsonWriter.WriteEndObject();
         }

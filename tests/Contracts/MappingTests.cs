@@ -18,6 +18,8 @@ namespace Tests.Contracts
             Assert.Equal("BK-77", single.PkFieldValue_1);
             Assert.Equal("W/1", single.OdataEtag);
             Assert.True(single.Processed);
+            var nested = Mapping.Dynamic_NorneFenNavApiCommandsGetModel(JsonConvert.DeserializeObject(@"{""PK_1_Field_Value"":""BK-77"",""Links"":{""PK_1_Field_Value"":""BK-00""}}"));
+            Assert.Equal("BK-77", nested.PkFieldValue_1);
 
             var back = JsonConvert.SerializeObject(Mapping.NorneFenNavApiCommandsGetModel_Dynamic(single));
             Assert.Contains(@"""PK_1_Field_Value"":""BK-77""", back);

@@ -59,7 +59,11 @@ namespace Contracts.Models.Mobile
         /// <summary>
         /// Replaces every step; the array order becomes the stored order.
         /// </summary>
-        public void SetJobSteps(params IJobStepDetail[] values) => this.Steps = values.Select(x => JsonConvert.SerializeObject(x)).ToList();
+        public void SetJobSteps(params IJobStepDetail[] values)
+        {
+            this.Steps = values.Select(x => JsonConvert.SerializeObject(x)).ToList();
+            _Steps = null;
+        }
 
         /// <summary>
         /// Replaces the step whose index equals jobStepDetail.Order; if Order is out of range,
