@@ -4,16 +4,20 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.IO;
 using System.Net;
+using System.Net.Http;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using Common;
+using Common.Commands;
 using Common.Contracts.Commands;
 using Common.Contracts.Connectivity;
 using Common.Contracts.Sync;
 using Common.Events;
 using Common.Queries;
 using Common.Services;
+using Common.Validation;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
@@ -132,6 +136,8 @@ namespace Tests.Rest
 
         public bool Online { get; set; }
 
+        public int MapDelay { get; set; }
+
         public override string Name => "test";
 
         public override Uri BaseUri => _configuration.BaseUri;
@@ -140,11 +146,37 @@ namespace Tests.Rest
 
         public override RestApiConfiguration Configuration => _configuration;
 
-        protected override Task CreateResourceMapAsync(IDictionary<Type, IRestOperationPartMapper> map)
+        protected override async Task CreateResourceMapAsync(IDictionary<Type, IRestOperationPartMapper> map)
         {
+            await Task.Delay(MapDelay);
             map.MapGet<FindJobs>("jobs").MapPost<SaveJob>("jobs");
-            return Task.CompletedTask;
         }
+    }
+
+    /// <summary>
+    /// A local SaveJob handler: Name "throw" throws, "invalid" answers a validation error.
+    /// </summary>
+    public class LocalSaveJobHandler : ICommandHandlerAsync<SaveJob, ICommandResponse>
+    {
+        public Task<ICommandResponse> ExecuteAsync(SaveJob command)
+        {
+            if (command.Name == "throw")
+            {
+                throw new ArgumentException(command.Name);
+            }
+
+            return Task.FromResult<ICommandResponse>(new CommandResponse(command.Name == "invalid" ? new[] { new ValidationResult("invalid") } : new ValidationResult[0]));
+        }
+    }
+
+    /// <summary>
+    /// Innermost HTTP handler that answers each request with the next response from Answer.
+    /// </summary>
+    public class StubHandler : HttpMessageHandler
+    {
+        public Func<HttpResponseMessage> Answer { get; set; }
+
+        protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken) => Task.FromResult(Answer());
     }
 
     public class Recorder<T> : IEventHandlerAsync<T>

@@ -6,6 +6,7 @@ using System.Net.Http;
 using IRestApi = Common.Contracts.Connectivity.IRestApi;
 using Microsoft.Extensions.DependencyInjection;
 using System.Threading.Tasks;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using Common.Contracts.Connectivity;
 using System.Linq;
@@ -13,8 +14,8 @@ using System.Linq;
 namespace Common.Commands
 {
     /// <summary>
-    /// Runs the local handler first, then also sends the command to a web service when any API can
-    /// handle it.
+    /// Runs the local handler first, then, when it succeeds, also sends the command to a web service
+    /// when any API can handle it.
     /// </summary>
     public class ServiceProviderRestAwareCommandDispatcher : ICommandDispatcher
     {
@@ -34,7 +35,7 @@ namespace Common.Commands
         /// Static and shared across instances and threads; once a type is listed its local handler
         /// is never tried again in this process.
         /// </summary>
-        private static List<string> _unresolveableHandlerCommandTypes = new List<string>();
+        private static ConcurrentDictionary<string, bool> _unresolveableHandlerCommandTypes = new ConcurrentDictionary<string, bool>();
 
         public ServiceProviderRestAwareCommandDispatcher(IEnumerable<IRestApi> restApis, IRestService restService, ICommandDispatcher commandDispatcher, IEventDispatcher eventDispatcher, IRepository<RestCommandModel> repository, IServiceProvider serviceProvider = null)
         {
@@ -56,11 +57,10 @@ namespace Common.Commands
             var typeName = typeof(T).FullName;
             try
             {
-                if (!_unresolveableHandlerCommandTypes.Contains(typeName))
+                if (!_unresolveableHandlerCommandTypes.ContainsKey(typeName))
                 {
                     response = _commandDispatcher.Dispatch(command);
-                    // A failed local response is returned and skips the REST call, because finally
-                    // treats this as a normal exit.
+                    // A failed local response is returned and skips the REST call.
                     if (!response.Success)
                     {
                         return response;
@@ -69,31 +69,29 @@ namespace Common.Commands
             }
             catch (InvalidOperationException ex)
             {
-                // only consider a single type once, as we cannot (afaik) see the difference in ioc registrations between 
-                // a handler that is deliberately not resolvable and an actual mistake.
-                _unresolveableHandlerCommandTypes.Add(typeName);
-
                 // if there are no command handler found for this type, and we have already resolved the api,
                 // assume that this is because the execution is happening on a server, and that no
                 // dependency between rest api & handler is needed (but still needs to be registered).
                 if (!ex.Message.Contains("No ICommandHandlerAsync") || !restFull)
                 {
                     // Other invalid-operation errors, or a missing handler with no API to use, are
-                    // still thrown after the type has been added to the list.
+                    // thrown without listing the type.
                     throw new InvalidOperationException("", ex);
                 }
-            }
-            finally
-            {
-                if (restFull)
-                {
-                    // Runs after a successful local dispatch or a tolerated missing handler; its
-                    // response replaces the local one.
-                    response = DispatchRestfully(command);
-                }
+
+                // only consider a single type once, as we cannot (afaik) see the difference in ioc registrations between 
+                // a handler that is deliberately not resolvable and an actual mistake.
+                _unresolveableHandlerCommandTypes.TryAdd(typeName, true);
             }
 
-            // Null when no local handler ran and no API can handle the command.
+            if (restFull)
+            {
+                // Runs after a successful local dispatch or a tolerated missing handler; its
+                // response replaces the local one.
+                response = DispatchRestfully(command);
+            }
+
+            // The local response, or the REST response when an API can handle the command.
             return response;
         }
 
@@ -111,7 +109,7 @@ namespace Common.Commands
             var typeName = typeof(T).FullName;
             try
             {
-                if (!_unresolveableHandlerCommandTypes.Contains(typeName))
+                if (!_unresolveableHandlerCommandTypes.ContainsKey(typeName))
                 {
                     // Same flow as the synchronous Dispatch.
                     response = await _commandDispatcher.DispatchAsync(command);
@@ -123,10 +121,6 @@ namespace Common.Commands
             }
             catch (InvalidOperationException ex)
             {
-                // only consider a single type once, as we cannot (afaik) see the difference in ioc registrations between 
-                // a handler that is deliberately not resolvable and an actual mistake.
-                _unresolveableHandlerCommandTypes.Add(typeName);
-
                 // if there are no command handler found for this type, and we have already resolved the api,
                 // assume that this is because the execution is happening on a server, and that no
                 // dependency between rest api & handler is needed (but still needs to be registered).
@@ -134,13 +128,15 @@ namespace Common.Commands
                 {
                     throw new InvalidOperationException("", ex);
                 }
+
+                // only consider a single type once, as we cannot (afaik) see the difference in ioc registrations between 
+                // a handler that is deliberately not resolvable and an actual mistake.
+                _unresolveableHandlerCommandTypes.TryAdd(typeName, true);
             }
-            finally
+
+            if (restFull)
             {
-                if (restFull)
-                {
-                    response = await DispatchRestfullyAsync(command);
-                }
+                response = await DispatchRestfullyAsync(command);
             }
 
             return response;

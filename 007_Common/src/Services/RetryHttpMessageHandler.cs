@@ -56,11 +56,17 @@ namespace Common.Services
 
                     // Retry while the service is unavailable
                     if(response.StatusCode == HttpStatusCode.ServiceUnavailable)
+                    {
+                        response.Dispose();
                         response = null;
+                    }
 
                     // Retry while the response is too busy
                     if (response != null && response.StatusCode == (HttpStatusCode)429)
+                    {
+                        response.Dispose();
                         response = null;
+                    }
 
                     // A usable response resets the counters; this matters because the same handler
                     // instance is reused across requests.

@@ -28,9 +28,11 @@ namespace Common.Contracts.Connectivity
             // lazy initatiate resource map 
             if (ResourceMap == null)
             {
-                // Built on first use only; concurrent first calls may each build a map.
-                ResourceMap = new Dictionary<Type, IRestOperationPartMapper>();
-                await CreateResourceMapAsync(ResourceMap);
+                // Built on first use only; concurrent first calls may each build a map, and a map is
+                // shared only once it is filled.
+                var map = new Dictionary<Type, IRestOperationPartMapper>();
+                await CreateResourceMapAsync(map);
+                ResourceMap = map;
             }
 
 

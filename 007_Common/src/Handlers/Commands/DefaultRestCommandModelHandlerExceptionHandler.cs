@@ -36,10 +36,9 @@ namespace Common.Handlers.Commands
 
             var exTypes = All.Select(t => new { type = t.GetType(), exception = t });
 
-            // A key is first matched by exact type. Its predicate is then applied to every
-            // exception in the chain, not only to those of that type, so the WebException cast can
-            // yield null for other exceptions.
-            var exTypeIsMatch = ExceptionTypeHandlers.Keys.Intersect(exTypes.Select(et => et.type)).Any(exType => exTypes.Any(et => ExceptionTypeHandlers[exType](et.exception)));
+            // A key is first matched by exact type. Its predicate is then applied to the
+            // exceptions of that type in the chain.
+            var exTypeIsMatch = ExceptionTypeHandlers.Keys.Intersect(exTypes.Select(et => et.type)).Any(exType => exTypes.Any(et => et.type == exType && ExceptionTypeHandlers[exType](et.exception)));
 
             // The error text is always replaced, even when the count stays the same.
             command.Error = ex.ToFriendlyString(Environment.NewLine);

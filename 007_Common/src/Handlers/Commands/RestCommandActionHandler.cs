@@ -25,7 +25,7 @@ namespace Common.Handlers.Commands
             {
                 // The assembly-qualified type name is kept so the stored command can be resolved
                 // back to its type.
-                await _restCommandRepository.AddAsync(new RestCommandModel { CommandInstance = command, CommandType = command.GetType().AssemblyQualifiedName });
+                await _restCommandRepository.AddAsync(new RestCommandModel { CommandInstance = command.CommandInstance, CommandType = command.CommandInstance.GetType().AssemblyQualifiedName });
             }
             else
             {

@@ -72,15 +72,15 @@ namespace Common.Handlers.Commands
                 // it in the repository.
                 await _restCommandRepository.AddAsync(model);
 
-                await _eventDispatcher?.RaiseEventAsync(new RestCommandEnqueuedEvent<T>()
+                await (_eventDispatcher?.RaiseEventAsync(new RestCommandEnqueuedEvent<T>()
                 {
                     Command = command
-                });
+                }) ?? Task.CompletedTask);
 
-                await _eventDispatcher?.RaiseEventAsync(new RestCommandEnqueuedEvent()
+                await (_eventDispatcher?.RaiseEventAsync(new RestCommandEnqueuedEvent()
                 {
                     RestCommand = model
-                });
+                }) ?? Task.CompletedTask);
             }
 
             if (rules.Request)

@@ -172,13 +172,12 @@ namespace Common.Handlers.Commands
             }
             catch (Exception ex)
             {
-                // With a null dispatcher this awaits null and throws a NullReferenceException
-                // inside the catch.
-                await _eventDispatcher?.RaiseEventAsync(new RestCommandHandlerExceptionEvent()
+                // With a null dispatcher no event is raised.
+                await (_eventDispatcher?.RaiseEventAsync(new RestCommandHandlerExceptionEvent()
                 {
                     RestApi = api,
                     Exception = ex
-                });
+                }) ?? Task.CompletedTask);
 
                 if (ex is RestServiceException serviceException)
                 {

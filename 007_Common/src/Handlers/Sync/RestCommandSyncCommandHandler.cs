@@ -31,10 +31,10 @@ namespace Common.Handlers.Sync
                 Dispatched = false
             });
 
-            // Eligible: never dispatched and never failed, or failed fewer times than the
+            // Eligible: never dispatched, and never failed or failed fewer times than the
             // threshold. A threshold of zero or less excludes every failed command.
-            Func<RestCommandModel, bool> filter = (x) => (!x.IsDispatched && !x.ErrorCount.HasValue)
-                || (x.ErrorCount.HasValue && x.ErrorCount.Value < c.ExceptionRetryThreshold);
+            Func<RestCommandModel, bool> filter = (x) => !x.IsDispatched && (!x.ErrorCount.HasValue
+                || x.ErrorCount.Value < c.ExceptionRetryThreshold);
             var ordered = commandsPaged.Items.Where(filter).OrderBy(x => x.CreatedOn);
 
             foreach (var command in ordered)

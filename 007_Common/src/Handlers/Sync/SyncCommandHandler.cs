@@ -128,8 +128,7 @@ namespace Common.Handlers.Sync
 
         /// <summary>
         /// Syncs every scheduled repository type for one API in schedule order. An interval that
-        /// has not yet elapsed, or a null query, ends the whole API pass and not just that
-        /// schedule.
+        /// has not yet elapsed skips that schedule; a null query ends the whole API pass.
         /// </summary>
         private async Task SyncDataAsync(SyncCommand command, IRestApi api)
         {
@@ -179,9 +178,9 @@ namespace Common.Handlers.Sync
                         var diff = DateTimeOffset.Now.Subtract(syncStatus.LastSync.Value);
                         if (diff < schedule.Interval.Value)
                         {
-                            // Exits the whole method, so any later schedules and the SyncCompleted
-                            // event are skipped as well.
-                            return;
+                            // Skips only this schedule; later schedules and the SyncCompleted event
+                            // still follow.
+                            continue;
                         }
                     }
                 }
@@ -207,7 +206,7 @@ namespace Common.Handlers.Sync
 
                 do
                 {
-                    if (!api.IsOnline && !_stopSync)
+                    if (!api.IsOnline || _stopSync)
                     {
                         break;
                     }
