@@ -36,9 +36,9 @@ namespace Common
         /// </returns>
         public override string ToString()
         {
-            // Sizes under 1 TB print in GB, including sizes under 1 GB; for example, 512 MB prints
-            // as "0.5 GB". MB is chosen only when the whole number of gigabytes is negative.
-            return (int)TotalTerabytes >= 1 ? ToString("tb") : (int)TotalGigabytes >= 1 || (int)TotalGigabytes == 0 ? ToString("gb") : ToString("mb");
+            // The largest unit holding at least one whole unit; for example, 512 MB prints as
+            // "512 MB" and 0 as "0 bytes".
+            return TotalTerabytes.Value >= 1 ? ToString("tb") : TotalGigabytes.Value >= 1 ? ToString("gb") : TotalMegaBytes.Value >= 1 ? ToString("mb") : TotalKilobytes.Value >= 1 ? ToString("kb") : ToString("b");
         }
 
         /// <summary>

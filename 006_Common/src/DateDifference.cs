@@ -172,7 +172,7 @@ namespace Common
         /// </summary>
         public static bool operator ==(DateDifference c1, DateDifference c2)
         {
-            return c1.ToTimeSpan() == c2.ToTimeSpan();
+            return c1?.ToTimeSpan() == c2?.ToTimeSpan();
         }
 
         /// <summary>
@@ -181,7 +181,7 @@ namespace Common
         /// </summary>
         public static bool operator !=(DateDifference c1, DateDifference c2)
         {
-            return c1.ToTimeSpan() != c2.ToTimeSpan();
+            return c1?.ToTimeSpan() != c2?.ToTimeSpan();
         }
     }
 }

@@ -235,7 +235,7 @@ namespace Common
         public static DateTime EndOfMonth(this DateTime dt)
         {
             var daysInMonth = DateTime.DaysInMonth(dt.Year, dt.Month);
-            return dt.AddDays(daysInMonth - dt.Day).AddDays(1).AddMilliseconds(-1);
+            return dt.Date.AddDays(daysInMonth - dt.Day).AddDays(1).AddMilliseconds(-1);
         }
 
         public static DateTime BeginningOfYear(this DateTime dt)

@@ -11,9 +11,8 @@ namespace Common
         {
             // Same 0..6 wrap as StartOfWeek: Sunday with a Monday start goes 6 days back.
             int diff = (7 + (dt.DayOfWeek - startOfWeek)) % 7;
-            // .Date yields a DateTime. Converting it back to DateTimeOffset uses the local machine
-            // offset for that date, not dt.Offset.
-            return dt.AddDays(-1 * diff).Date;
+            // .Date yields a DateTime, so it is given dt.Offset back rather than the local one.
+            return new DateTimeOffset(dt.AddDays(-1 * diff).Date, dt.Offset);
         }
 
         public static DateTimeOffset EndOfWeek(this DateTimeOffset dt, DayOfWeek startOfWeek)
@@ -23,18 +22,18 @@ namespace Common
         
         public static DateTimeOffset BeginningOfMonth(this DateTimeOffset dt)
         {
-            return dt.AddDays(-(dt.Day - 1)).Date;
+            return new DateTimeOffset(dt.AddDays(-(dt.Day - 1)).Date, dt.Offset);
         }
 
         public static DateTimeOffset BeginningOfNextMonth(this DateTimeOffset dt)
         {
-            return dt.EndOfMonth().AddDays(1).Date;
+            return new DateTimeOffset(dt.EndOfMonth().AddDays(1).Date, dt.Offset);
         }
 
         public static DateTimeOffset EndOfMonth(this DateTimeOffset dt)
         {
             var daysInMonth = DateTime.DaysInMonth(dt.Year, dt.Month);
-            return dt.AddDays(daysInMonth - dt.Day).AddDays(1).AddMilliseconds(-1);
+            return new DateTimeOffset(dt.Date, dt.Offset).AddDays(daysInMonth - dt.Day).AddDays(1).AddMilliseconds(-1);
         }
 
         public static DateTimeOffset BeginningOfYear(this DateTimeOffset dt)
@@ -61,12 +60,12 @@ namespace Common
 
         public static DateTimeOffset EndOfDay(this DateTimeOffset dt)
         {
-            return dt.Date.AddDays(1).AddMilliseconds(-1);
+            return new DateTimeOffset(dt.Date, dt.Offset).AddDays(1).AddMilliseconds(-1);
         }
 
         public static DateTimeOffset SetTime(this DateTimeOffset dt, TimeSpan time)
         {
-            return dt.Date.Add(time);
+            return new DateTimeOffset(dt.Date, dt.Offset).Add(time);
         }
 
         public static int MonthsBetween(this DateTimeOffset d1, DateTimeOffset d2)

@@ -63,7 +63,7 @@ namespace Common
         {
             get
             {
-                return TotalMetres / 1.09361;
+                return TotalMetres * 1.09361;
             }
         }
         public Number TotalMiles
@@ -110,15 +110,14 @@ namespace Common
         #region add
         public void Add(Distance input)
         {
-            // Both operands go through Convert.ToInt32, which rounds halves to even and throws
-            // OverflowException outside Int32. So 1.7 mm + 1.7 mm gives 4 mm here, while operator
-            // + gives 3.4. Being a struct method, it changes only the variable it is called on.
-            millimetres = (int)millimetres + (int)input.TotalMillimetres;
+            // Added as doubles, so 1.7 mm + 1.7 mm gives 3.4 mm. Being a struct method, it changes
+            // only the variable it is called on.
+            millimetres = millimetres.Value + input.TotalMillimetres.Value;
         }
 
         public void AddMillimetres(Number mm)
         {
-            // All Add* helpers share Add's whole-millimetre rounding.
+            // All Add* helpers go through Add, keeping fractional millimetres.
             this.Add(Distance.FromMillimetres(mm));
         }
         public void AddCentimetres(Number cm)
@@ -229,13 +228,13 @@ namespace Common
 
         public static Distance Combine(params Distance[] toCombine)
         {
-            // Starts from zero, so an empty array gives zero. Unlike Add, this keeps fractional
+            // Starts from zero, so an empty array gives zero. Like Add, this keeps fractional
             // millimetres.
             var retVal = new Distance(0);
 
             foreach (Distance d in toCombine)
             {
-                retVal = new Distance(d.TotalMillimetres + retVal.TotalMillimetres);
+                retVal = new Distance(d.TotalMillimetres.Value + retVal.TotalMillimetres.Value);
             }
 
             return retVal;
@@ -245,19 +244,19 @@ namespace Common
         #region operators
         public static Distance operator +(Distance c1, Distance c2)
         {
-            return Distance.FromMillimetres(c1.TotalMillimetres + c2.TotalMillimetres);
+            return Distance.FromMillimetres(c1.TotalMillimetres.Value + c2.TotalMillimetres.Value);
         }
         public static Distance operator -(Distance c1, Distance c2)
         {
-            return Distance.FromMillimetres(c1.TotalMillimetres - c2.TotalMillimetres);
+            return Distance.FromMillimetres(c1.TotalMillimetres.Value - c2.TotalMillimetres.Value);
         }
         public static Distance operator /(Distance c1, Distance c2)
         {
-            return Distance.FromMillimetres(c1.TotalMillimetres / c2.TotalMillimetres);
+            return Distance.FromMillimetres(c1.TotalMillimetres.Value / c2.TotalMillimetres.Value);
         }
         public static Distance operator *(Distance c1, Distance c2)
         {
-            return Distance.FromMillimetres(c1.TotalMillimetres * c2.TotalMillimetres);
+            return Distance.FromMillimetres(c1.TotalMillimetres.Value * c2.TotalMillimetres.Value);
         }
 
         public static bool operator <(Distance c1, Distance c2)

@@ -30,9 +30,9 @@ namespace Common
         }
         public override string ToString()
         {
-            // Uses the stored type's own formatting. On a default Number _Value is null and this
-            // throws, while Value reads 0.
-            return this._Value.ToString();
+            // Uses the stored type's own formatting. On a default Number _Value is null, which
+            // prints as 0, as Value reads.
+            return (this._Value ?? 0).ToString();
         }
         public int CompareTo(object obj)
         {

@@ -256,7 +256,8 @@ namespace Common
         {
             if (value.IsCastableTo<T>())
             {
-                return (T)value;
+                // An integral value of another width than the enum's cannot be unboxed to it.
+                return typeof(T).IsEnum ? (T)Enum.ToObject(typeof(T), value) : (T)value;
             }
 
             if(CanChangeToType<T>(value) == false)
@@ -338,8 +339,7 @@ namespace Common
                 optionsConfiguration(options);
             }
 
-            // OnValue is applied only to collection items; single values are written with
-            // string.Format.
+            // OnKey is applied to every key and OnValue to every value, collection items included.
             if (options.OnValue == null)
             {
                 options.OnValue = s => s.ToString();
@@ -372,18 +372,18 @@ namespace Common
                     continue;
                 }
 
-                var key = prop.Name;
+                var key = options.OnKey(prop.Name);
                 var value = prop.GetValue(obj, null);
 
                 if (value is System.Collections.ICollection collection)
                 {
                     // Each non-null collection item becomes its own key=value pair, for example
-                    // Ids=1&Ids=2. OnKey is never applied, and values are not URL-encoded.
+                    // Ids=1&Ids=2. Values are not URL-encoded.
                     query.AddRange(collection.Cast<object>().Where(v => v != null).Select(v => key + "=" + options.OnValue(v)));
                 }
                 else if (value != null)
                 {
-                    query.Add(string.Format("{0}={1}", key, value));
+                    query.Add(string.Format("{0}={1}", key, options.OnValue(value)));
                 }
             }
 

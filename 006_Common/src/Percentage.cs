@@ -92,9 +92,9 @@ namespace Common
         /// <returns>The number of the percentage within the number provided.</returns>
         public static float Find(Number number, Percentage percentage)
         {
-            // The arithmetic operators truncate to int, so 12.5% of 200 computes as 200*12/100 =
-            // 24, not 25.
-            return (float)((Percentage)number.Value * percentage / (Percentage)100);
+            // Computed in double, since the arithmetic operators truncate to int; 12.5% of 200 is
+            // 25.
+            return (float)(number.Value * percentage.Value.Value / 100);
         }
 
         public static implicit operator Percentage(decimal value)

@@ -415,16 +415,18 @@ namespace Common {
         }
 
         /// <summary>
-        /// Every group must have a length listed in NumberGroupSizes (3 for the invariant culture),
-        /// including the first group and any group holding a decimal part. "123,456" passes, but
-        /// "1,234" fails on its leading "1". Text without a separator always passes.
+        /// Every group after the first must have a length listed in NumberGroupSizes (3 for the
+        /// invariant culture), not counting a decimal part; the first group may be shorter, but
+        /// not longer. "1,234.5" passes, but "1,23" and "1234,567" fail. Text without a separator
+        /// always passes.
         /// </summary>
         private static bool CheckThousands(string value, CultureInfo culture) {
             var groups = value.Split(new[] { culture.NumberFormat.NumberGroupSeparator }, StringSplitOptions.None);
             if (groups.Length <= 1) return true;
 
-            foreach (var group in groups) {
-                var length = @group.Length;
+            if (groups[0].Count(char.IsDigit) > culture.NumberFormat.NumberGroupSizes.Max()) return false;
+            foreach (var group in groups.Skip(1)) {
+                var length = @group.Split(new[] { culture.NumberFormat.NumberDecimalSeparator }, StringSplitOptions.None)[0].Length;
                 if (!culture.NumberFormat.NumberGroupSizes.Contains(length)) return false;
             }
             return true;

@@ -127,6 +127,8 @@ namespace Common
                 var max = Max(now, dateTime);
                 var min = Min(now, dateTime);
                 var ts = max.Subtract(min);
+                // The earlier offset is dropped, whichever direction it had.
+                _nowglobalsubtract = _nowglobaladd = null;
 
                 if (max == now)
                     _nowglobalsubtract = ts;
@@ -148,6 +150,7 @@ namespace Common
             var max = Max(now, dateTime);
             var min = Min(now, dateTime);
             var ts = max.Subtract(min);
+            _nowlocaladd = _nowlocalsubtract = null;
 
             if (max == now)
                 _nowlocalsubtract = ts;

@@ -79,8 +79,8 @@ namespace Common
 
     static IEnumerable<MethodInfo> GetExtensionMethodsInternal( this System.Type extendedType, params Assembly[] assemblies )
     {
-      if ( !assemblies.NullOrEmpty() )
-        assemblies = new Assembly[] { extendedType.GetType().GetTypeInfo().Assembly };
+      if ( assemblies.NullOrEmpty() )
+        assemblies = new Assembly[] { extendedType.GetTypeInfo().Assembly };
 
       var query = from type in assemblies.SelectMany( x => x.GetTypes().Select( y => y.GetTypeInfo() ) )
                   where type.IsSealed && !type.IsGenericType && !type.IsNested
@@ -136,7 +136,7 @@ namespace Common
       System.Type checkType = type;
 
       // will return true even if checkType is IList<Type> and baseType is IList<>
-      if ( baseType.IsGenericTypeDefinition && type.GetParentTypes().Any( type1 => ( type1.IsGenericType || type1.IsGenericTypeDefinition ) && type1.GetGenericTypeDefinition() == baseType ) )
+      if ( baseType.IsGenericTypeDefinition && type.GetParentTypes().Concat( new[] { type } ).Any( type1 => ( type1.IsGenericType || type1.IsGenericTypeDefinition ) && type1.GetGenericTypeDefinition() == baseType ) )
       {
         return true;
       }

@@ -254,7 +254,7 @@ namespace Common.Collections
             // Clear runs after the copy, so the copy still holds every original element.
             list.Clear();
             T item = items[oldIndex];
-            items.Remove(item);
+            items.RemoveAt(oldIndex);
             int index = 0;
             foreach (T thing in items)
             {
@@ -269,8 +269,8 @@ namespace Common.Collections
                 index++;
             }
             // When newIndex is the last slot, past it or negative, the loop never inserts the
-            // item, so it is appended here.
-            if (!list.Contains(item))
+            // item, so it is appended here. The count is checked, since an equal item may be there.
+            if (list.Count == items.Count)
             {
                 list.Add(item);
             }
@@ -347,8 +347,9 @@ namespace Common.Collections
         {
             List<T> list = items.ToList();
             int thisIndex = list.IndexOf(item);
-            // The last item gets default(T), since GetAtIndex rejects index Count.
-            T result = list.GetAtIndex(thisIndex + 1);
+            // The last item gets default(T), since GetAtIndex rejects index Count; so does an item
+            // not in the sequence.
+            T result = thisIndex < 0 ? default(T) : list.GetAtIndex(thisIndex + 1);
             return result;
         }
 
@@ -640,7 +641,7 @@ namespace Common.Collections
             }
             else
             {
-                return source.AsQueryable().FirstOrDefault(x => x.Id == id);
+                return source.AsQueryable().FirstOrDefault(x => object.Equals(x.Id, id));
             }
         }
 
@@ -671,7 +672,7 @@ namespace Common.Collections
             }
             else
             {
-                return source.AsQueryable().Where(x => x.Id == id).Select(projection).FirstOrDefault();
+                return source.AsQueryable().Where(x => object.Equals(x.Id, id)).Select(projection).FirstOrDefault();
             }
         }
 

@@ -64,8 +64,8 @@ namespace Common.Collections
             {
                 if (this.TotalItems.HasValue)
                     return this.Pages > (this.PageIndex + 1);
-                // Without a total, a full page is taken to mean more may follow.
-                return this.Items.Count() == this.PageSize;
+                // Without a total, a full page is taken to mean more may follow; PageSize 0 is one page.
+                return this.PageSize != 0 && this.Items.Count() == this.PageSize;
             }
         }
 
@@ -90,9 +90,10 @@ namespace Common.Collections
             get
             {
                 if (this.TotalItems.HasValue)
-                    return (this.PageIndex + 1) == this.Pages;
-                // Items.Count() enumerates the sequence on every read.
-                return this.Items.Count() < this.PageSize;
+                    // A total of 0 gives 0 pages, and the only (empty) page is then the last.
+                    return (this.PageIndex + 1) >= this.Pages;
+                // Items.Count() enumerates the sequence on every read; PageSize 0 is one page.
+                return this.PageSize == 0 || this.Items.Count() < this.PageSize;
             }
         }
 

@@ -404,12 +404,17 @@ namespace Common.Commands
 		}
 
 		/// <summary>
-		/// Unlike the other dispatch paths, bulk commands are not expanded here; the whole command
-		/// goes to a single handler.
+		/// As on the other dispatch paths, a bulk command is split and each sub-command dispatched.
 		/// </summary>
 		private async Task<ICommandResponse<TResponse>> _DispatchAsync<TResponse>(object command)
 		{
 			List<IValidationResult> validations = new List<IValidationResult>();
+			if (command is IBulkCommand context)
+			{
+				foreach (var subContext in context.GetCommands())
+					validations.AddRange((await DispatchAsync<object, TResponse>(subContext)).Validation);
+				return new CommandResponse<TResponse>(default(TResponse), validations);
+			}
 			var commandHandler = ResolveHandler(true, command.GetType(), typeof(TResponse));
 
 			try
@@ -476,13 +481,13 @@ namespace Common.Commands
 
 			try
 			{
-				// These RaiseEventAsync tasks are not awaited, so faults in them are not seen here
-				// and handlers may still be running when dispatch begins.
-				EventDispatcher.RaiseEventAsync(GenericObjectFactory.Create(typeof(CommandDispatching<>), new[] { commandType }, new object[] { command }));
-				EventDispatcher.RaiseEventAsync(new CommandDispatching
+				// These RaiseEventAsync tasks are waited for, so their faults are seen here and their
+				// handlers have finished before dispatch begins.
+				AsyncHelper.RunSynchronously(() => EventDispatcher.RaiseEventAsync(GenericObjectFactory.Create(typeof(CommandDispatching<>), new[] { commandType }, new object[] { command })));
+				AsyncHelper.RunSynchronously(() => EventDispatcher.RaiseEventAsync(new CommandDispatching
 				{
 					Command = command
-				});
+				}));
 
 				response = _Dispatch(command);
 			}
@@ -513,15 +518,15 @@ namespace Common.Commands
 			}
 			else
 			{
-				EventDispatcher.RaiseEventAsync(GenericObjectFactory.Create(typeof(CommandDispatched<>), new[] { commandType }, new object[] { command }));
+				AsyncHelper.RunSynchronously(() => EventDispatcher.RaiseEventAsync(GenericObjectFactory.Create(typeof(CommandDispatched<>), new[] { commandType }, new object[] { command })));
 				// The response type argument is always ICommandResponse, whatever concrete
 				// response was returned.
-				EventDispatcher.RaiseEventAsync(GenericObjectFactory.Create(typeof(CommandDispatched<,>), new[] { commandType, typeof(ICommandResponse) }, new object[] { command, response }));
-				EventDispatcher.RaiseEventAsync(new CommandDispatched
+				AsyncHelper.RunSynchronously(() => EventDispatcher.RaiseEventAsync(GenericObjectFactory.Create(typeof(CommandDispatched<,>), new[] { commandType, typeof(ICommandResponse) }, new object[] { command, response })));
+				AsyncHelper.RunSynchronously(() => EventDispatcher.RaiseEventAsync(new CommandDispatched
 				{
 					Command = command,
 					Result = response
-				});
+				}));
 			}
 
 
@@ -587,7 +592,7 @@ namespace Common.Commands
 			try
 			{
 
-				// Unlike the untyped Dispatch, events here are raised synchronously.
+				// Unlike the untyped Dispatch, events here go through RaiseEvent, not RaiseEventAsync.
 				EventDispatcher.RaiseEvent(GenericObjectFactory.Create(typeof(CommandDispatching<>), new[] { commandType }, new object[] { command }));
 				EventDispatcher.RaiseEvent(new CommandDispatching
 				{

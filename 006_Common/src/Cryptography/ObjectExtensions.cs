@@ -16,7 +16,7 @@ namespace Common.Cryptography
         /// </summary>
         private static string ComputeHash<TInstance, THashAlgorithm>(TInstance instance, Func<TInstance, string> serializeToString = null) where THashAlgorithm : HashAlgorithm, new()
         {
-            var hashAlgorithm = new THashAlgorithm();
+            using var hashAlgorithm = new THashAlgorithm();
             string instanceSerialized = null;
 
 

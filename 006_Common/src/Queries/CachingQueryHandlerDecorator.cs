@@ -59,9 +59,8 @@ namespace Common.Queries
             
             if (!allowCache)
             {
-                // Bypassing the cache still goes through UnCachedFetch, so the result is still
-                // written to the cache.
-                return UnCachedFetch(key, query);
+                // Bypassing the cache neither reads nor writes it.
+                return _handler.Handle(query);
             }
             
             var data = _cache.Get(key);
@@ -69,7 +68,7 @@ namespace Common.Queries
             {
                 if (!allowConcurrency)
                 {
-                    Lock.Create(key).WaitAsync();
+                    Lock.Create(key).Wait();
                 }
                 try
                 {

@@ -56,7 +56,8 @@ namespace Common.Queries
             
             if (!allowCache)
             {
-                return await UnCachedFetchAsync(key, query);
+                // Bypassing the cache neither reads nor writes it.
+                return await _handler.HandleAsync(query);
             }
 
             var data = _cache.Get(key);

@@ -25,9 +25,7 @@ namespace Common.Queries
         public static DependencyResolverQueryDispatcher UsingResolver(Func<IServiceProvider> dependencyResolverFactory,
             bool wrapExceptions = true)
         {
-            // wrapExceptions is not passed on; the instance takes its setting from
-            // Configuration.WrapExceptions.
-            return new DependencyResolverQueryDispatcher(dependencyResolverFactory);
+            return new DependencyResolverQueryDispatcher(dependencyResolverFactory) { WrapExceptions = wrapExceptions };
         }
 
         /// <summary>

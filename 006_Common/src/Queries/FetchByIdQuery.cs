@@ -20,9 +20,9 @@ namespace Common.Queries
         {
             get
             {
-                // Only applies when TId is exactly System.Array; a one-element array then yields
-                // its sole item instead.
-                if(typeof(TId) == typeof(System.Array) && _id is Array array && array.Length == 1)
+                // Only applies when TId is exactly object, as in FetchByIdQuery; a one-element array
+                // then yields its sole item instead.
+                if(typeof(TId) == typeof(object) && _id is Array array && array.Length == 1)
                 {                    
                     return (TId)array.GetValue(0);
                 }

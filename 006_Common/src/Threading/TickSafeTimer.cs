@@ -12,10 +12,10 @@ namespace Common.Threading
   public class TickSafeTimer : IDisposable
   {
     private Timer _timer;
-    private bool _ticking;
+    private int _ticking;
     private Action<Exception> _onException;
 
-    public bool IsTicking => _ticking;
+    public bool IsTicking => _ticking != 0;
 
     public TickSafeTimer( Func<Task> onTick, TimeSpan dueTime, TimeSpan period, Action<Exception> onException = null )
     {
@@ -31,14 +31,14 @@ namespace Common.Threading
 
 	  private void Tick(object state )
 	  {
-		  if (_ticking)
+		  // Taken atomically, so a callback on another pool thread can't also start the action.
+		  if (Interlocked.CompareExchange(ref _ticking, 1, 0) != 0)
 		  {
 			  return;
 		  }
 
 		  try
 		  {
-			  _ticking = true;
 			  var onTick = state as Func<Task>;
 			  onTick().GetAwaiter().GetResult();
 		  }
@@ -49,7 +49,7 @@ namespace Common.Threading
 		  }
 		  finally
 		  {
-			  _ticking = false;
+			  Interlocked.Exchange(ref _ticking, 0);
 		  }
 	  }
 

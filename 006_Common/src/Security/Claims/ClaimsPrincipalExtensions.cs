@@ -36,9 +36,9 @@ namespace Common.Security.Claims
 
         public static System.Collections.Generic.IEnumerable<string> GetClaimValuesByType(this System.Security.Claims.ClaimsPrincipal principal, string type)
         {            
-            // Only the second identity (index 1) is searched. With fewer than two identities the
-            // result is empty rather than null.
-            return principal.Identities.ElementAtOrDefault(1)?.Claims.Where(x => x.Type == type).Select(x => x.Value) ?? Enumerable.Empty<string>();
+            // Every identity is searched, as in GetUserId; with no matching claim the result is
+            // empty rather than null.
+            return principal.Claims.Where(x => x.Type == type).Select(x => x.Value);
         }
     }
 }
