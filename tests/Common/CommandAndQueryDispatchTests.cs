@@ -1,12 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using Common;
 using Common.Commands;
 using Common.Events;
 using Common.Queries;
 using Common.Validation;
+using Microsoft.Extensions.Caching.Distributed;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
@@ -48,11 +50,23 @@ namespace Tests.Common
             }
         }
 
+        public class NumberingHandler : ICommandHandlerAsync<SaveCommand, int>
+        {
+            public List<string> Names { get; } = new List<string>();
+
+            public Task<int> ExecuteAsync(SaveCommand command)
+            {
+                Names.Add(command.Name);
+                return Task.FromResult(Names.Count);
+            }
+        }
+
         private static (ServiceProvider, SaveHandler) Build()
         {
             var handler = new SaveHandler();
             var services = new ServiceCollection();
             services.AddSingleton<ICommandHandlerAsync<SaveCommand>>(handler);
+            services.AddSingleton<ICommandHandlerAsync<SaveCommand, int>, NumberingHandler>();
             services.AddSingleton<IValidator<SaveCommand>, NameRequired>();
             services.AddSingleton<IValidationDispatcher>(p => new DependencyResolverValidationDispatcher(p));
             services.AddSingleton<IEventDispatcher>(p => new EventDispatcher(p));
@@ -91,6 +105,62 @@ namespace Tests.Common
             Assert.Same(command, Assert.Single(handler.Executed));
             await Task.Delay(50);
             Assert.Same(command, Assert.Single(provider.GetService<Recorder<CommandDispatched<SaveCommand>>>().Events).Command);
+        }
+
+        [Fact]
+        public async Task Typed_async_dispatch_splits_a_bulk_command()
+        {
+            var (provider, _) = Build();
+            var dispatcher = new DependencyResolverCommandDispatcher(provider);
+
+            var response = await dispatcher.DispatchAsync<BulkCommand, int>(new BulkCommand { Commands = new[] { new SaveCommand { Name = "A" }, new SaveCommand() } });
+
+            Assert.Equal("Name", Assert.Single(response.Validation).MemberName);
+            Assert.Equal(new[] { "A" }, ((NumberingHandler)provider.GetService<ICommandHandlerAsync<SaveCommand, int>>()).Names);
+        }
+
+        public class SlowCountHandler : IQueryHandler<CountQuery, int>, ICachingQueryHandler
+        {
+            public int Calls;
+
+            public int Handle(CountQuery query)
+            {
+                Thread.Sleep(300);
+                return Interlocked.Increment(ref Calls);
+            }
+
+            public bool AllowCache(object query) => true;
+            public TimeSpan? AbsoluteExpirationRelativeToNow => TimeSpan.FromMinutes(1);
+            public DateTimeOffset? AbsoluteExpiration => null;
+            public TimeSpan? SlidingExpiration => null;
+            public bool AllowConcurrency => false;
+        }
+
+        public class DictionaryCache : IDistributedCache
+        {
+            private readonly System.Collections.Concurrent.ConcurrentDictionary<string, byte[]> _entries = new System.Collections.Concurrent.ConcurrentDictionary<string, byte[]>();
+
+            public byte[] Get(string key) => _entries.TryGetValue(key, out var value) ? value : null;
+            public Task<byte[]> GetAsync(string key, CancellationToken token = default) => Task.FromResult(Get(key));
+            public void Set(string key, byte[] value, DistributedCacheEntryOptions options) => _entries[key] = value;
+            public Task SetAsync(string key, byte[] value, DistributedCacheEntryOptions options, CancellationToken token = default) { Set(key, value, options); return Task.CompletedTask; }
+            public void Refresh(string key) { }
+            public Task RefreshAsync(string key, CancellationToken token = default) => Task.CompletedTask;
+            public void Remove(string key) => _entries.TryRemove(key, out _);
+            public Task RemoveAsync(string key, CancellationToken token = default) { Remove(key); return Task.CompletedTask; }
+        }
+
+        [Fact]
+        public async Task Caching_without_concurrency_runs_the_handler_once_for_two_concurrent_callers()
+        {
+            var handler = new SlowCountHandler();
+            var decorator = new CachingQueryHandlerDecorator<CountQuery, int>(handler, new DictionaryCache());
+
+            Func<Task<int>> call = () => Task.Factory.StartNew(() => decorator.Handle(new CountQuery()), TaskCreationOptions.LongRunning);
+            var results = await Task.WhenAll(call(), call());
+
+            Assert.Equal(1, handler.Calls);
+            Assert.Equal(new[] { 1, 1 }, results);
         }
 
         public class CountQuery
