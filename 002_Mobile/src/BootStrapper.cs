@@ -70,12 +70,11 @@ namespace Mobile
             status = await AskForPermissionAsync<Permissions.LocationAlways>(message: "AlbeRa uses your location data to facilitate seamless tracking, logging and syncing to back office in order to assist you with your workflow during trips."
                 + Environment.NewLine + Environment.NewLine + "Please select 'While using the app' then specifically 'All the Time' on the location permission prompt to continue using the app.");
 
-            // Unknown also lands here, because AskForPermissionAsync returns Unknown when the
-            // permission was already granted.
+            // A permission already granted comes back as Granted, so it is not asked for again.
             if (status != PermissionStatus.Granted)
             {
-                // force skips the status check, so the request is made again even if a grant was
-                // reported, with no explanation shown this time.
+                // force skips the status check, so the request is made again, with no explanation
+                // shown this time.
                 status = await AskForPermissionAsync<Permissions.LocationAlways>(force: true);
             }
 
@@ -93,8 +92,8 @@ namespace Mobile
 
 
         /// <summary>
-        /// Returns the request result only when a request is made. Otherwise it returns Unknown
-        /// rather than Granted, so callers cannot tell "already granted" from "unknown".
+        /// Returns the request result when a request is made, otherwise Granted, since only a
+        /// permission already granted is not requested.
         /// </summary>
         async Task<PermissionStatus> AskForPermissionAsync<TPermission>(bool force = false, string message = null)
             where TPermission : BasePermission, new()
@@ -111,7 +110,7 @@ namespace Mobile
                     var status = await Permissions.RequestAsync<TPermission>();
                     return status;
                 }
-                return PermissionStatus.Unknown;
+                return PermissionStatus.Granted;
             });
         }
 

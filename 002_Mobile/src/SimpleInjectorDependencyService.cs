@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
@@ -19,8 +20,8 @@ namespace Mobile
         /// Static, so a type that failed once is remembered across every instance and is never
         /// tried again for the rest of the process.
         /// </summary>
-        private static List<Type> unResolvableSingles = new List<Type>();
-        private static List<Type> unResolvableCollections = new List<Type>();
+        private static ConcurrentBag<Type> unResolvableSingles = new ConcurrentBag<Type>();
+        private static ConcurrentBag<Type> unResolvableCollections = new ConcurrentBag<Type>();
         public SimpleInjectorDependencyService(Container container, Func<bool> isReady)
         {
             _container = container;

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
@@ -11,7 +12,7 @@ namespace Mobile.App_Start
 {
     public class DiagnosticSummary
     {
-        private IList<DispatchedEntry> Dispatched { get; set; } = new List<DispatchedEntry>();
+        private ConcurrentQueue<DispatchedEntry> Dispatched { get; set; } = new ConcurrentQueue<DispatchedEntry>();
 
         public DispatchedEntry Add(string key)
         {
@@ -20,7 +21,7 @@ namespace Mobile.App_Start
                 Key = key
             };
 
-            Dispatched.Add(result);
+            Dispatched.Enqueue(result);
 
             return result;
         }
@@ -29,8 +30,8 @@ namespace Mobile.App_Start
             this.Dispatched.Select(x => x.Key).Distinct();
 
         /// <summary>
-        /// ToList takes a snapshot of the list first, so the grouping works on a fixed copy; the
-        /// List itself has no locking against entries added at the same time.
+        /// ToList takes a snapshot of the queue first, so the grouping works on a fixed copy; the
+        /// queue takes entries added at the same time safely.
         /// </summary>
         public IEnumerable<KeySummary> KeySummaries => this.Dispatched
             .ToList()
@@ -226,9 +227,8 @@ namespace Mobile.App_Start
         {
             if (System.Diagnostics.Debugger.IsAttached)
             {
-                // GetType is called on query, so the default null argument throws here only while
-                // a debugger is attached.
-                var summaryEntry = DispatcherDiagnostics.Instance.Queries.Add(query.GetType().FullName);
+                // The default null argument is counted under the query's declared type.
+                var summaryEntry = DispatcherDiagnostics.Instance.Queries.Add((query?.GetType() ?? typeof(TQuery)).FullName);
 
                 try
                 {
@@ -254,7 +254,7 @@ namespace Mobile.App_Start
         {
             if (System.Diagnostics.Debugger.IsAttached)
             {
-                var entry = DispatcherDiagnostics.Instance.Queries.Add(query.GetType().FullName);
+                var entry = DispatcherDiagnostics.Instance.Queries.Add((query?.GetType() ?? typeof(TQuery)).FullName);
 
                 try
                 {

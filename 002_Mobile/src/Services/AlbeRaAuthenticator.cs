@@ -127,9 +127,15 @@ namespace Mobile.Services
 
                 _commandDispatcher.DispatchAsync(new SignInCommand()).ContinueWith(x =>
                 {
-                    // Completes the challenge task with the sign-in result, then clears the flag
-                    // so that later challenges can be handled again.
-                    _challengeTask.SetResult(x.Result);
+                    // Completes the challenge task with the sign-in result, fault or
+                    // cancellation, then clears the flag so that later challenges can be handled
+                    // again.
+                    if (x.IsFaulted)
+                        _challengeTask.SetException(x.Exception.InnerExceptions);
+                    else if (x.IsCanceled)
+                        _challengeTask.SetCanceled();
+                    else
+                        _challengeTask.SetResult(x.Result);
 
                     _challenging = false;
                 });

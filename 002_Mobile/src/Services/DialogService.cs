@@ -12,12 +12,14 @@ using Device = Common.Forms.Device;
 namespace Mobile.Services
 {
     /// <summary>
-    /// One static flag gates every dialog, so while the loading spinner or any alert or toast is
-    /// up, further calls are dropped, not queued.
+    /// Two static flags gate every dialog, one for the loading spinner and one for alerts and
+    /// toasts, so while the spinner or any alert or toast is up, further calls are dropped, not
+    /// queued.
     /// </summary>
     public class DialogService: IDialogService,IToaster
     {
         private static volatile bool _open;
+        private static volatile bool _loading;
 
         /// <summary>
         /// Returns at once; the spinner is shown later on the main thread. A second call while open
@@ -25,14 +27,14 @@ namespace Mobile.Services
         /// </summary>
         public Task ShowLoadingAsync(string text = null, bool mask = false)
         {
-            if (_open)
+            if (_loading)
             {
                 return Task.CompletedTask;
             }
           
             // Set before the main-thread work runs, so back-to-back calls from other threads see
             // it at once.
-            _open = true;
+            _loading = true;
             Device.BeginInvokeOnMainThread(()=>
             {
                 try
@@ -49,12 +51,11 @@ namespace Mobile.Services
 
 
         /// <summary>
-        /// Does nothing unless the flag is set, which means a hide that arrives while an alert or
-        /// toast holds the flag still clears it.
+        /// Does nothing unless the spinner's flag is set; alerts and toasts never touch it.
         /// </summary>
         public Task HideLoadingAsync()
         {
-            if (!_open)
+            if (!_loading)
             {
                 return Task.CompletedTask;
             }
@@ -70,7 +71,7 @@ namespace Mobile.Services
                      }
             });
             // Cleared before the queued hide has run on the main thread.
-            _open = false;
+            _loading = false;
             return Task.CompletedTask;
         }
 
@@ -79,7 +80,7 @@ namespace Mobile.Services
         /// </summary>
         public Task ErrorAsync(string message)
         {
-            if (_open)
+            if (_open || _loading)
             {
                 return Task.CompletedTask;
             }
@@ -106,7 +107,7 @@ namespace Mobile.Services
 
         public Task InformationAsync(string message)
         {
-            if (_open)
+            if (_open || _loading)
             {
                 return Task.CompletedTask;
             }
@@ -131,7 +132,7 @@ namespace Mobile.Services
 
         public Task WarningAsync(string message)
         {
-            if (_open)
+            if (_open || _loading)
             {
                 return Task.CompletedTask;
             }
@@ -159,7 +160,7 @@ namespace Mobile.Services
 
         public Task SuccessAsync(string message)
         {
-            if (_open)
+            if (_open || _loading)
             {
                 return Task.CompletedTask;
             }

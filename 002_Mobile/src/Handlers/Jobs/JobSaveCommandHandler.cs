@@ -30,14 +30,17 @@ namespace Mobile.Handlers.Jobs
         {
             if (!string.IsNullOrWhiteSpace(command.Id))
             {
-                // No null check here: if the id has no cached job, the next line throws.
+                // A job that is not cached has no local copy to update; the command is still sent.
                 var model = await _repository.GetByIdentifierAsync(command.Id);
 
-                model.Status = command.JobStatus;
-                model.LastUpdated = DateTimeOffset.UtcNow;
-                model.NotificationRead = command.NotificationRead;
-                // AddAsync stores the updated model back in the repository.
-                await _repository.AddAsync(model);//cache it locally for offline.
+                if (model != null)
+                {
+                    model.Status = command.JobStatus;
+                    model.LastUpdated = DateTimeOffset.UtcNow;
+                    model.NotificationRead = command.NotificationRead;
+                    // AddAsync stores the updated model back in the repository.
+                    await _repository.AddAsync(model);//cache it locally for offline.
+                }
             }
             return await base.ExecuteAsync(command);
         }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using Common.Background;
 using Common.Contracts.Sync;
@@ -53,8 +54,8 @@ namespace Mobile.Handlers.Jobs
 
             var msg = string.Join(Environment.NewLine, notifications.ToArray());
 
-            var lastMessage = _lastMessage;
-            _lastMessage = msg;
+            // Swapped in one step, so two runs at once never both see the old message.
+            var lastMessage = Interlocked.Exchange(ref _lastMessage, msg);
 
             // With nothing active, the notification is cancelled through both Shiny and the push
             // plugin, using the same id 11500.

@@ -98,7 +98,7 @@ namespace Mobile.Handlers.PushNotifications
                         };
                         _commandDispatcher.DispatchAsync(cmd).ContinueWith((x) =>
                         {
-                            if (x.Result.Success)
+                            if (x.Status == TaskStatus.RanToCompletion && x.Result.Success)
                             {                                
                                 _keyValueStorage.SetValue<string>("RegistrationId", null);
                             }
@@ -133,8 +133,8 @@ namespace Mobile.Handlers.PushNotifications
             var registered = false;
             int registerAttempts = 0;
             Task.Run(async () => {
-                // A failed subscribe with a valid token retries straight away with no delay and
-                // does not count as an attempt.
+                // A failed or faulted subscribe counts as an attempt and waits before the next,
+                // as a missing token does.
                 while (!registered && registerAttempts < 100)
                 { 
                     var token = String.Empty;
@@ -165,7 +165,7 @@ namespace Mobile.Handlers.PushNotifications
 
                         await _commandDispatcher.DispatchAsync(cmd).ContinueWith(x =>
                         {
-                            if (x.Result.Success)
+                            if (x.Status == TaskStatus.RanToCompletion && x.Result.Success)
                             {
                                 
                                 // Stores the registration id held on the command, which the
@@ -175,10 +175,10 @@ namespace Mobile.Handlers.PushNotifications
                             }
                         });
                     }
-                    else
+                    if (!registered)
                     {
-                        // Linear backoff while no token exists: 1s, then 2s, 3s, and so on. That
-                        // adds up to about 83 minutes over 100 attempts.
+                        // Linear backoff until a subscribe succeeds: 1s, then 2s, 3s, and so on.
+                        // That adds up to about 83 minutes over 100 attempts.
                         await Task.Delay(1000 * ++registerAttempts);
                     }
                 }

@@ -33,9 +33,10 @@ namespace Mobile.Handlers.Queries
 
                     var getLocationTask = Geolocation.GetLocationAsync(request);
 
-                    // Waits at most 10 seconds for a fix. If the delay finishes first the result
-                    // is null; the location task is not cancelled and keeps running.
-                    if (await Task.WhenAny(getLocationTask, Task.Delay(timeoutMilliseconds)) == getLocationTask)
+                    // Waits at most 10 seconds for a fix. If the delay finishes first, or no
+                    // location comes back, the result is null; the location task is not cancelled
+                    // and keeps running.
+                    if (await Task.WhenAny(getLocationTask, Task.Delay(timeoutMilliseconds)) == getLocationTask && getLocationTask.Result != null)
                     {
                         var location = getLocationTask.Result;
 
@@ -60,7 +61,7 @@ namespace Mobile.Handlers.Queries
         async Task<Position> IQueryHandlerAsync<FetchLocationQuery, Position>.HandleAsync(FetchLocationQuery query)
         {
             var result = await HandleAsync(query);
-            // A timeout gives null here rather than a Position.
+            // A timeout or no location gives null here rather than a Position.
             if(string.IsNullOrWhiteSpace(result))
             {
                 return null;

@@ -44,10 +44,11 @@ namespace Mobile.Handlers.Sync
 
         public bool RunOnForeground => true;
         /// <summary>
-        /// Static guard shared with every instance. The check and the set are not atomic, so two
-        /// callers can both pass.
+        /// Static guard shared with every instance. It is checked again and set under a lock after
+        /// the account query, so only one of two callers that both passed the first check syncs.
         /// </summary>
         public static bool Syncing { get; private set; }
+        private static readonly object SyncingLock = new object();
 
         private async Task Sync()
         {
@@ -62,7 +63,15 @@ namespace Mobile.Handlers.Sync
                 return;
             }
 
-            Syncing = true;
+            lock (SyncingLock)
+            {
+                if (Syncing)
+                {
+                    return;
+                }
+
+                Syncing = true;
+            }
             
             try
             {

@@ -10,6 +10,7 @@ using Shiny.Notifications;
 using System;
 using System.Threading.Tasks;
 using Common.Xamarin.Forms.Authentication.Contracts.Events;
+using Microsoft.AppCenter.Crashes;
 
 namespace Mobile.Handlers.Sync
 {
@@ -34,6 +35,7 @@ namespace Mobile.Handlers.Sync
 
         public bool RunOnForeground => true;
         public static bool Syncing { get; private set; }
+        private static readonly object SyncingLock = new object();
 
         public static DateTimeOffset? LastAttempt { get; private set; } = null;
         /// <summary>
@@ -58,7 +60,17 @@ namespace Mobile.Handlers.Sync
                 return;
             }
 
-            Syncing = true;
+            // Checked again and set under a lock, so only one of two callers that both passed
+            // the first check syncs.
+            lock (SyncingLock)
+            {
+                if (Syncing)
+                {
+                    return;
+                }
+
+                Syncing = true;
+            }
             
             try
             {
@@ -90,7 +102,8 @@ namespace Mobile.Handlers.Sync
             _signedIn = true;
 
             //a fresh sign in should trigger a sync as we could have been offline
-            Task.Delay(2000).ContinueWith((ac) => Sync());
+            Task.Delay(2000).ContinueWith((ac) => Sync()).Unwrap()
+                .ContinueWith(x => Crashes.TrackError(x.Exception), TaskContinuationOptions.OnlyOnFaulted);
 
             return Task.CompletedTask;
         }

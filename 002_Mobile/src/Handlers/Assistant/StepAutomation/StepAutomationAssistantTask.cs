@@ -169,10 +169,10 @@ namespace Mobile.Handlers.Assistant.StepAutomation
                             // The timed-out reminder is cleared before the step is marked.
                             CurrentNotification.Item3();
 
-                            // A comment containing "*" was written by the assistant; LastUpdated
-                            // is reset only when it is not, so the idle time measures from the
-                            // driver's last own edit.
-                            if (!(step.Comment ?? string.Empty).Contains("*"))
+                            // A comment containing "*" was written by the assistant, any other
+                            // by the driver; LastUpdated is reset only when there is no comment,
+                            // so the idle time measures from the driver's last own edit.
+                            if (string.IsNullOrEmpty(step.Comment))
                                 step.LastUpdated = DateTime.Now;
 
                             var lastUpdated = DateTimeOffset.Now.Subtract(step.LastUpdated);
@@ -221,18 +221,21 @@ namespace Mobile.Handlers.Assistant.StepAutomation
         }
 
         static bool _pause = false;
+        static int _opens = 0;
         /// <summary>
-        /// Opening a notification pauses reminders for five minutes; the timer runs in the
-        /// background and is not awaited.
+        /// Opening a notification pauses reminders for five minutes from the latest open; the
+        /// timer runs in the background and is not awaited.
         /// </summary>
         public Task HandleAsync(PushNotificationOpenedEvent raisedEvent)
         {
             _pause = true;
+            var open = System.Threading.Interlocked.Increment(ref _opens);
 
             var task = Task.Run(async () =>
             {
                 await Task.Delay(NotificationOpenedWait);
-                _pause = false;
+                if (open == _opens)
+                    _pause = false;
             });
 
             return Task.CompletedTask;
