@@ -2,14 +2,25 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using System.Threading;
+using Acr.UserDialogs;
 using Common.Commands;
+using Common.Configuration;
 using Common.Contracts.Accounts;
+using Common.Events;
 using Common.Push.Contracts.Subscribing;
+using Common.Queries;
+using Common.Storage;
+using Common.Validation;
+using Common.Xamarin.Forms.Authentication.Contracts.Events;
 using Contracts.Models.Mobile;
 using Mobile.Domain;
+using Mobile.Handlers.PushNotifications;
+using Mobile.Services;
 using Mobile.Validation;
 using Mobile.Views;
 using SimpleInjector;
+using Xamarin.Auth;
 using Xamarin.Essentials;
 using Xamarin.Essentials.Stub;
 using Xunit;
@@ -68,6 +79,53 @@ namespace Tests.Mobile
             Assert.False(string.IsNullOrEmpty(command.RegistrationId));
         }
 
+        [Fact]
+        public async Task A_faulted_or_refused_push_subscribe_is_tried_again_after_a_wait()
+        {
+            Assert.True(await AppFixture.WaitFor(() => _app.Main.NewJobs?.Any() == true), "the app never signed in");
+            var release = false;
+            var hub = new FakeDispatcher();
+            hub.Answer = x => hub.Commands == 1 ? throw new InvalidOperationException("hub down")
+                : Task.FromResult<object>(release ? new CommandResponse() : new CommandResponse(new[] { new ValidationResult("refused") }));
+            global::Plugin.PushNotification.CrossPushNotification.SetToken("t-retry");
+            var handler = new RegisterPushNotificationsEventHandler(_app.Resolve<IConfiguration>(), hub, _app.Resolve<IKeyValueStorage>(), _app.Resolve<IEventDispatcher>());
+            var account = await _app.Resolve<IQueryDispatcher>().DispatchAsync<CurrentAccountQuery, Account>(new CurrentAccountQuery());
+
+            await handler.HandleAsync(new SignInEvent { Account = account });
+
+            Assert.True(await AppFixture.WaitFor(() => hub.Commands >= 2, 5), "a faulted subscribe ended the retries");
+            await Task.Delay(1000);
+            Assert.True(hub.Commands <= 3, $"{hub.Commands} subscribes without a wait");
+            release = true;
+        }
+
+        [Fact]
+        public async Task A_failed_sign_in_ends_the_challenge_and_frees_it()
+        {
+            var authenticator = new AlbeRaAuthenticator(_app.Resolve<IConfiguration>(), new FakeDispatcher { Answer = x => throw new InvalidOperationException("sign-in failed") });
+
+            var challenge = authenticator.HandleChallenge(null, null, null, null);
+
+            await Assert.ThrowsAsync<InvalidOperationException>(() => challenge.WaitAsync(TimeSpan.FromSeconds(10)));
+            Assert.True(await AppFixture.WaitFor(() => authenticator.CanHandleChallenge(null, null, null, null), 5));
+        }
+
+        [Fact]
+        public async Task A_toast_queued_before_the_spinner_leaves_it_to_be_hidden()
+        {
+            var dialogs = new DialogService();
+            await AppFixture.OnUi(() =>
+            {
+                dialogs.InformationAsync("Saved");
+                dialogs.ShowLoadingAsync("Loading");
+            });
+            await AppFixture.OnUi(() => { });
+
+            await dialogs.HideLoadingAsync();
+
+            Assert.True(await AppFixture.WaitFor(() => UserDialogs.Instance.LoadingText == null, 5), "the spinner stayed up");
+        }
+
         [Theory]
         [InlineData("CSQU3054383", true)]
         [InlineData("CSQU3054384", false)]
@@ -91,6 +149,32 @@ namespace Tests.Mobile
 
             await stored.RemoveAsync(null);
             Assert.Empty(new SqliteRepository<UploadModel>().GetList(null));
+        }
+
+        /// <summary>
+        /// Answers each command or query with what Answer gives for it, counting the commands.
+        /// </summary>
+        public sealed class FakeDispatcher : ICommandDispatcher, IQueryDispatcher
+        {
+            public int Commands;
+
+            public Func<object, Task<object>> Answer { get; set; }
+
+            public async Task<ICommandResponse> DispatchAsync<T>(T command)
+            {
+                Interlocked.Increment(ref Commands);
+                return (ICommandResponse)await Answer(command);
+            }
+
+            async Task<TResult> IQueryDispatcher.DispatchAsync<TQuery, TResult>(TQuery query) => (TResult)await Answer(query ?? new TQuery());
+
+            public ICommandResponse Dispatch<T>(T command) => throw new NotSupportedException();
+
+            public ICommandResponse<TResponse> Dispatch<T, TResponse>(T command) => throw new NotSupportedException();
+
+            public Task<ICommandResponse<TResponse>> DispatchAsync<T, TResponse>(T command) => throw new NotSupportedException();
+
+            TResult IQueryDispatcher.Dispatch<TQuery, TResult>(TQuery query) => throw new NotSupportedException();
         }
     }
 }

@@ -2,7 +2,11 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using Common.Background;
+using Common.Collections;
 using Common.Commands;
+using Common.Contracts.Accounts;
+using Common.Contracts.Commands;
+using Mobile.Handlers.Sync;
 using Contracts.Commands;
 using Mobile.Handlers.Assistant;
 using Shiny.Locations;
@@ -79,6 +83,35 @@ namespace Tests.Mobile
             Assert.Equal(1, context.DestinationStep.JobStep.Order);
             Assert.True(context.DestinationStep.IsInsideGeofence(context.CurrentPosition));
             Assert.False(context.DestinationStep.IsInsideGeofence(new Position(-33.80, 18.90)));
+        }
+
+        [Fact]
+        public async Task Two_command_syncs_started_together_upload_once()
+        {
+            var account = new TaskCompletionSource<object>();
+            var dispatcher = new AppRulesTests.FakeDispatcher
+            {
+                Answer = x => x is CurrentAccountQuery ? account.Task
+                    : x is RestCommandQuery ? System.Threading.Tasks.Task.FromResult<object>(new Paged<RestCommandModel>(new[] { new RestCommandModel() }, 1, 0))
+                    : System.Threading.Tasks.Task.Delay(300).ContinueWith(t => (object)new CommandResponse())
+            };
+            var job = new BackgroundSyncCommandsJob(dispatcher, null, dispatcher);
+            Assert.True(await AppFixture.WaitFor(() => !BackgroundSyncCommandsJob.Syncing), "the app's own sync never ended");
+
+            var runs = System.Threading.Tasks.Task.WhenAll(job.ExecuteAsync(null), job.ExecuteAsync(null));
+            account.SetResult(new global::Xamarin.Auth.Account());
+            await runs;
+
+            Assert.Equal(1, dispatcher.Commands);
+        }
+
+        [Fact]
+        public async Task Saving_a_job_that_is_not_cached_still_sends_it()
+        {
+            var response = await _app.Resolve<ICommandDispatcher>().DispatchAsync(new JobSaveCommand { Id = "JOB-T44", JobStatus = JobStatus.Accepted, LastUpdated = DateTimeOffset.UtcNow });
+
+            Assert.True(response.Success);
+            Assert.True(await AppFixture.WaitFor(() => AppFixture.ReceivedAsync("/api/Job").Result.Any(x => (string)x["Id"] == "JOB-T44"), 40));
         }
 
         public class CountingTask : IRecurringBackgroundTask

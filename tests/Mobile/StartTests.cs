@@ -79,8 +79,10 @@ namespace Tests.Mobile
 
             await _app.PublishAsync(new JobModel { Id = "JOB-T01", Identifier = Guid.NewGuid(), Status = JobStatus.New, PackDate = new DateTime(2027, 5, 1), BookingRef = "BK-T01", DriverNumber = "D001" });
             using var second = new AppProcess(data);
+            second.Type("location deny");
             Assert.True(await AppFixture.WaitFor(() => second.Shows("BK-T01"), 40), "the stored account never synced");
             Assert.False(second.Shows("uses your location data"));
+            Assert.False(second.Shows("you must grant all the location permissions"), "the granted permission was asked for again");
             second.Type("quit");
         }
 
