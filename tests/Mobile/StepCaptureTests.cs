@@ -136,6 +136,62 @@ namespace Tests.Mobile
         }
 
         [Fact]
+        public async Task A_stored_comment_keeps_its_automated_part_once_through_a_quick_save_and_a_second_save()
+        {
+            var job = await _app.AddJobAsync("JOB-T26", JobStatus.Accepted, new DateTime(2027, 4, 2, 8, 0, 0),
+                new ContainerCaptureJobStepDetailModel { Title = "Container capture", Type = JobStepType.ContainerCapture, Name = "Depot T", Comment = "(N)||*(no activity yet)" },
+                new LocationBasedJobStepDetail { Title = "En route to Farm T", Type = JobStepType.EnRouteToPackDepot, Name = "Farm T" });
+            var capture = await _app.ShowAsync<CommentViewModel>(new CommentPage(job, "JOB-T26-0"), x => x.HasContainerNumber);
+            await AppFixture.OnUi(() => capture.QuickSaveCommand.Execute(null));
+            var jobs = _app.Resolve<IRepository<JobModel>>();
+            Assert.True(await AppFixture.WaitFor(() => jobs.GetList(null).Single(x => x.Id == "JOB-T26").GetJobSteps().First().Comment == "(N)||*(no activity yet)", 10), "the quick save lost the automated part");
+            await _app.HomeAsync();
+
+            DeviceState.LocationOn = false;
+            try
+            {
+                var page = new CommentPage(job, "JOB-T26-1");
+                var viewModel = await _app.ShowAsync<CommentViewModel>(page, x => x.HasComment);
+                await AppFixture.OnUi(() =>
+                {
+                    viewModel.Step.Comment = "hi";
+                    viewModel.SaveCommentCommand.Execute(null);
+                });
+                Assert.True(await AppFixture.WaitFor(() => MessageFor(page, "DeviceGpsLocation") != null, 40));
+                DeviceState.LocationOn = true;
+                await AppFixture.OnUi(() => viewModel.SaveCommentCommand.Execute(null));
+            }
+            finally
+            {
+                DeviceState.LocationOn = true;
+            }
+
+            Assert.True(await AppFixture.WaitFor(() => AppFixture.ReceivedAsync("/api/JobStepDetail/JOB-T26-1").Result.Any(), 40));
+            Assert.Equal("(M)|hi|*", (string)(await AppFixture.ReceivedAsync("/api/JobStepDetail/JOB-T26-1")).Last()["Comment"]);
+            await _app.HomeAsync();
+        }
+
+        [Fact]
+        public async Task A_completion_that_fails_to_save_is_not_taken_as_saved()
+        {
+            var job = await _app.AddJobAsync("JOB-T27", JobStatus.Accepted, new DateTime(2027, 4, 3, 8, 0, 0),
+                new LocationBasedJobStepDetail { Title = "En route", Type = JobStepType.EnRouteToEmptyDepot, Name = "Depot T", Completed = true });
+            var page = new StepChecklistPage(job);
+            var viewModel = await _app.ShowAsync<StepChecklistViewModel>(page, x => x.AllStepsCompleted);
+            var navigation = _app.App.MainPage.Navigation;
+
+            // The job leaves the phone's store while its checklist is open, so its save fails.
+            await _app.Resolve<IRepository<JobModel>>().RemoveAsync(job);
+            await AppFixture.OnUi(() => viewModel.CompleteJobCommand.Execute(null));
+            await AppFixture.WaitFor(() => navigation.NavigationStack.Last() != page, 5);
+
+            // Either the completion reached the backend or the checklist stays for another try.
+            var sent = (await AppFixture.ReceivedAsync("/api/Job")).Any(x => (string)x["Id"] == "JOB-T27" && (int)x["JobStatus"] == 3);
+            Assert.True(sent || navigation.NavigationStack.Last() == page, "the failed completion was taken as saved");
+            await _app.HomeAsync();
+        }
+
+        [Fact]
         public async Task The_checklist_opens_a_step_only_after_the_one_before_it()
         {
             var job = await AddCaptureJobAsync("JOB-T23");

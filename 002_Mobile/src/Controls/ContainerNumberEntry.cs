@@ -61,6 +61,10 @@ namespace Mobile.Controls
                     Focused += ContainerNumberEntry_Focused;
                     Unfocused += ContainerNumberEntry_Unfocused;
                 }
+                else
+                {
+                    IsPassword = false;
+                }
             }
             base.OnPropertyChanged(propertyName);
         }

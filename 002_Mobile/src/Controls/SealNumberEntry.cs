@@ -57,6 +57,10 @@ namespace Mobile.Controls
                     Focused += SealNumberEntry_Focused;
                     Unfocused += SealNumberEntry_Unfocused;
                 }
+                else
+                {
+                    IsPassword = false;
+                }
             }
             base.OnPropertyChanged(propertyName);
         }

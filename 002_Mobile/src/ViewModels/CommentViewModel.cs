@@ -363,6 +363,7 @@ namespace Mobile.ViewModels
                     }
                     else
                     {
+                        Step.Comment = MakeUserComment(Step.Comment).Item2;
                         await RaiseEventAsync(new CommandValidationError
                         {
                             Command = new JobStepSavedEvent(),
@@ -380,6 +381,11 @@ namespace Mobile.ViewModels
                 }
                 else
                 {
+                    if (answer)
+                    {
+                        // Nothing was saved on this answer, so the editor gets the user text back.
+                        Step.Comment = MakeUserComment(Step.Comment).Item2;
+                    }
                     SealNumberUpdateRequired = true;
                     HasComment = true;
                     RequireComment = true;
@@ -418,9 +424,16 @@ namespace Mobile.ViewModels
 
         }
 
+        /// <summary>
+        /// The stored copy gets the automated part joined again, and the editor then gets the user
+        /// text back.
+        /// </summary>
         private async void QuickSave()
         {
+            var comment = Step.Comment;
+            Step.Comment = string.IsNullOrWhiteSpace(automatedComment) ? comment : MakeFullComment(comment ?? string.Empty);
             await SaveStep(false);
+            Step.Comment = comment;
 
         }
         private async void NoComment()
@@ -524,6 +537,9 @@ namespace Mobile.ViewModels
             }
             else
             {
+                // The page stays open, so the editor gets the user text back and the next save
+                // joins the automated part only once.
+                Step.Comment = MakeUserComment(Step.Comment).Item2;
                 await RaiseEventAsync(new CommandValidationError
                 {
                     Command = new JobStepSavedEvent(),

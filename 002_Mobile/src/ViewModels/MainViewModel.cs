@@ -237,7 +237,7 @@ namespace Mobile.ViewModels
         {
             var jobs = await GetJobs();
 
-            await BindJobs(jobs.ToArray());
+            await BindJobs((jobs ?? Enumerable.Empty<JobModel>()).ToArray());
         }
 
         private async Task BindPendingItems()

@@ -114,7 +114,7 @@ namespace Mobile.ViewModels
             // Completed steps are visited in list order, so a later step that carries a container,
             // seal or weight overwrites what an earlier one set.
             Job.GetJobSteps()
-                .Where(x => x.Completed)
+                ?.Where(x => x.Completed)
                 .ToList()
                 .ForEach(step =>
                 {

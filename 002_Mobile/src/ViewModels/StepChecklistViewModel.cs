@@ -156,8 +156,9 @@ namespace Mobile.ViewModels
         {
             if (Job != null)
             {
-                // The status is set locally before the save. Save failures are swallowed, so the
-                // saved event and navigation still happen and the job is marked offline.
+                // The status is set locally before the save. A failed save puts the status back,
+                // shows the error and stays on the checklist, so the driver can complete it again.
+                var status = Job.Status;
                 Job.Status = Contracts.Enumerations.JobStatus.Completed;
                 try
                 {
@@ -170,9 +171,11 @@ namespace Mobile.ViewModels
                         LastUpdated = DateTimeOffset.UtcNow
                     }, true);
                 }
-                catch (Exception)
+                catch (Exception e)
                 {
-                    
+                    Job.Status = status;
+                    await this.ToastErrorAsync(e.Message);
+                    return;
                 }
 
                 await this.RaiseEventAsync(new JobSavedEvent

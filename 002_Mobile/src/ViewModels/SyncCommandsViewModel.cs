@@ -160,7 +160,7 @@ namespace Mobile.ViewModels
 
                 // With no queued commands, no jobs and no valid account, the bundle would hold
                 // nothing useful, so it is skipped.
-                if (!restCommands.Any() && !jobs.Any() && (account.IsNull() || account.IsExpired()))
+                if (!restCommands.Any() && jobs?.Any() != true && (account.IsNull() || account.IsExpired()))
                 {
                     await this.ToastErrorAsync("You do not have any data on this device and you are not signed in.");
                     return;

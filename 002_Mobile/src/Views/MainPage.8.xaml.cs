@@ -20,8 +20,20 @@ namespace Mobile.Views
 		/// </summary>
 		public MainPage(IDispatcher dispatcher) : this()
 		{
-			// Replaces the page's own dispatcher with the one passed in.
+			// Keeps the dispatcher passed in; Dispatcher returns it in place of the page's own.
 			Dispatcher = dispatcher;
 		}
+
+		/// <summary>
+		/// The page's own dispatcher has no setter outside Xamarin.Forms, so the one passed in is
+		/// held here; without one the page's own is returned.
+		/// </summary>
+		public new IDispatcher Dispatcher
+		{
+			get => _dispatcher ?? base.Dispatcher;
+			private set => _dispatcher = value;
+		}
+
+		private IDispatcher _dispatcher;
 	}
 }
