@@ -180,14 +180,17 @@ namespace Tests.Mobile
             var viewModel = await _app.ShowAsync<StepChecklistViewModel>(page, x => x.AllStepsCompleted);
             var navigation = _app.App.MainPage.Navigation;
 
-            // The job leaves the phone's store while its checklist is open, so its save fails.
-            await _app.Resolve<IRepository<JobModel>>().RemoveAsync(job);
-            await AppFixture.OnUi(() => viewModel.CompleteJobCommand.Execute(null));
-            await AppFixture.WaitFor(() => navigation.NavigationStack.Last() != page, 5);
+            // Another writer holds the phone's job store while the job is completed, so its save fails.
+            using (var writer = new SQLite.SQLiteConnection(System.IO.Path.Combine(FileSystem.AppDataDirectory, "JobModel.sqlite")))
+            {
+                writer.Execute("BEGIN EXCLUSIVE");
+                await AppFixture.OnUi(() => viewModel.CompleteJobCommand.Execute(null));
+                await AppFixture.WaitFor(() => navigation.NavigationStack.Last() != page, 5);
+                writer.Execute("ROLLBACK");
+            }
 
-            // Either the completion reached the backend or the checklist stays for another try.
-            var sent = (await AppFixture.ReceivedAsync("/api/Job")).Any(x => (string)x["Id"] == "JOB-T27" && (int)x["JobStatus"] == 3);
-            Assert.True(sent || navigation.NavigationStack.Last() == page, "the failed completion was taken as saved");
+            Assert.True(navigation.NavigationStack.Last() == page, "the failed completion was taken as saved");
+            Assert.Equal(JobStatus.Accepted, viewModel.Job.Status);
             await _app.HomeAsync();
         }
 
