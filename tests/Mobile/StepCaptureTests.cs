@@ -152,6 +152,9 @@ namespace Tests.Mobile
             {
                 var page = new CommentPage(job, "JOB-T26-1");
                 var viewModel = await _app.ShowAsync<CommentViewModel>(page, x => x.HasComment);
+                // The editor's first TextChanged quick-saves while the location is still sought.
+                await AppFixture.OnUi(() => viewModel.QuickSaveCommand.Execute(null));
+                await Task.Delay(1500);
                 await AppFixture.OnUi(() =>
                 {
                     viewModel.Step.Comment = "hi";

@@ -426,14 +426,20 @@ namespace Mobile.ViewModels
 
         /// <summary>
         /// The stored copy gets the automated part joined again, and the editor then gets the user
-        /// text back.
+        /// text back, unless it was changed meanwhile. The location is awaited first, so the joined
+        /// text is held only while the step is stored; a save that started meanwhile stores it.
         /// </summary>
         private async void QuickSave()
         {
+            await _locationTask;
+            if (binding)
+                return;
             var comment = Step.Comment;
-            Step.Comment = string.IsNullOrWhiteSpace(automatedComment) ? comment : MakeFullComment(comment ?? string.Empty);
+            var fullComment = string.IsNullOrWhiteSpace(automatedComment) ? comment : MakeFullComment(comment ?? string.Empty);
+            Step.Comment = fullComment;
             await SaveStep(false);
-            Step.Comment = comment;
+            if (Step.Comment == fullComment)
+                Step.Comment = comment;
 
         }
         private async void NoComment()
