@@ -82,7 +82,7 @@ namespace Mobile.Handlers.Assistant.StepAutomation.StepNotifers
             // LastUpdated uses local time while CompletedDate uses UTC; code reading these fields
             // must treat them differently.
             step.Comment = "(N)||*notification accepted (yes)";
-            step.DeviceGpsLocation = $"{currentLocation.Latitude},{currentLocation.Longitude}";
+            step.DeviceGpsLocation = currentLocation == null ? null : $"{currentLocation.Latitude},{currentLocation.Longitude}";
             step.LastUpdated = DateTime.Now;
             step.Completed = true;
             step.CompletedDate = DateTime.UtcNow;

@@ -54,7 +54,7 @@ namespace Mobile.Handlers.Assistant.StepAutomation.StepNotifers
 
             // This comment text differs from the en-route one by the missing asterisk.
             step.Comment = "(N)||notification accepted (yes)";
-            step.DeviceGpsLocation = $"{currentLocation.Latitude},{currentLocation.Longitude}";
+            step.DeviceGpsLocation = currentLocation == null ? null : $"{currentLocation.Latitude},{currentLocation.Longitude}";
             // LastUpdated is local time, CompletedDate is UTC.
             step.LastUpdated = DateTime.Now;
             step.Completed = true;
