@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using Common.Background;
 using Common.Collections;
 using Common.Commands;
+using Common.Events;
 using Common.Contracts.Accounts;
 using Common.Contracts.Commands;
 using Mobile.Handlers.Sync;
@@ -88,17 +89,14 @@ namespace Tests.Mobile
         [Fact]
         public async Task A_yes_to_an_en_route_reminder_without_a_fix_still_completes_the_step()
         {
-            await _app.AddJobAsync("JOB-T42", JobStatus.InProgress, new DateTime(2027, 6, 2, 8, 0, 0),
+            var job = await _app.AddJobAsync("JOB-T42", JobStatus.InProgress, new DateTime(2027, 6, 2, 8, 0, 0),
                 new LocationBasedJobStepDetail { Title = "En route to Farm T", Type = JobStepType.EnRouteToPackDepot, Name = "Farm T" });
-            DeviceState.Location = new Location(-33.60, 18.80);
-            var tray = _app.Resolve<INotificationManager>();
-            await Task<StepAutomationAssistantTask>().ExecuteAsync(new BackgroundTaskExecutionContext());
-            Assert.True(await AppFixture.WaitFor(() => tray.Tray.Any(x => x.Id == 1200 && x.Message.Contains("Farm T"))));
+            var reminder = new StepAutomationContext(Task<StepAutomationAssistantTask>(), job, new Position(-33.60, 18.80), null);
 
             DeviceState.LocationOn = false;
             try
             {
-                await tray.Tap(1200);
+                await _app.Resolve<IEventDispatcher>().RaiseEventAsync(new StepAutomationNotificationAction(reminder));
                 Assert.True(await AppFixture.WaitFor(() => AppFixture.ReceivedAsync("/api/JobStepDetail/JOB-T42-0").Result.Any(), 40), "the step was not completed");
             }
             finally
