@@ -9,7 +9,9 @@ using Common.Events;
 using Common.Queries;
 using Common.Validation;
 using Microsoft.Extensions.Caching.Distributed;
+using Microsoft.Extensions.Caching.Memory;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Options;
 using Xunit;
 
 namespace Tests.Common
@@ -136,25 +138,11 @@ namespace Tests.Common
             public bool AllowConcurrency => false;
         }
 
-        public class DictionaryCache : IDistributedCache
-        {
-            private readonly System.Collections.Concurrent.ConcurrentDictionary<string, byte[]> _entries = new System.Collections.Concurrent.ConcurrentDictionary<string, byte[]>();
-
-            public byte[] Get(string key) => _entries.TryGetValue(key, out var value) ? value : null;
-            public Task<byte[]> GetAsync(string key, CancellationToken token = default) => Task.FromResult(Get(key));
-            public void Set(string key, byte[] value, DistributedCacheEntryOptions options) => _entries[key] = value;
-            public Task SetAsync(string key, byte[] value, DistributedCacheEntryOptions options, CancellationToken token = default) { Set(key, value, options); return Task.CompletedTask; }
-            public void Refresh(string key) { }
-            public Task RefreshAsync(string key, CancellationToken token = default) => Task.CompletedTask;
-            public void Remove(string key) => _entries.TryRemove(key, out _);
-            public Task RemoveAsync(string key, CancellationToken token = default) { Remove(key); return Task.CompletedTask; }
-        }
-
         [Fact]
         public async Task Caching_without_concurrency_runs_the_handler_once_for_two_concurrent_callers()
         {
             var handler = new SlowCountHandler();
-            var decorator = new CachingQueryHandlerDecorator<CountQuery, int>(handler, new DictionaryCache());
+            var decorator = new CachingQueryHandlerDecorator<CountQuery, int>(handler, new MemoryDistributedCache(Options.Create(new MemoryDistributedCacheOptions())));
 
             Func<Task<int>> call = () => Task.Factory.StartNew(() => decorator.Handle(new CountQuery()), TaskCreationOptions.LongRunning);
             var results = await Task.WhenAll(call(), call());
