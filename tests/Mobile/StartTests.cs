@@ -95,7 +95,7 @@ namespace Tests.Mobile
 
             public AppProcess(string data)
             {
-                var start = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory.Replace(Path.Combine("tests", "bin"), Path.Combine("003_MobileDroid", "bin")), "Mobile.Droid.dll")) { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true };
+                var start = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory.Replace(Path.Combine("tests", "bin"), Path.Combine("Mobile.Droid", "bin")), "Mobile.Droid.dll")) { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true };
                 start.Environment["MOBILE_APP_DATA"] = data;
                 Process = Process.Start(start);
                 Process.OutputDataReceived += (sender, line) => { lock (_screen) _screen.AppendLine(line.Data); };
