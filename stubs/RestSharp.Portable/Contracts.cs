@@ -1,4 +1,4 @@
-// Stand-in for RestSharp.Portable 3.x (RestSharp.Portable.Core): the request, response, serializer and authenticator contracts that 007_Common and Mobile use.
+// Stand-in for RestSharp.Portable 3.x (RestSharp.Portable.Core): the request, response, serializer and authenticator contracts that Common.Rest and Mobile use.
 using System;
 using System.Collections.Generic;
 using System.Net;

@@ -1,4 +1,4 @@
-// Stand-in for RestSharp.Portable 3.x (RestSharp.Portable.Core): RestRequest and the request and header helpers that 007_Common and Mobile call.
+// Stand-in for RestSharp.Portable 3.x (RestSharp.Portable.Core): RestRequest and the request and header helpers that Common.Rest and Mobile call.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
