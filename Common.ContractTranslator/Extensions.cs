@@ -42,9 +42,7 @@ namespace Common.ContractTranslator
                 var writeKey = map.ContainsKey(key) ? map[key] : null;
                 // Names absent from the map, or mapped to null, are written unchanged; {"A":"B"}
                 // turns {"A":1,"C":2} into {"B":1,"C":2}.
-                var mapKeyTemp1 = writeKey == null ? key : writeKey;
-
-                jsonWriter.WritePropertyName(mapKeyTemp1);
+                jsonWriter.WritePropertyName(writeKey == null ? key : writeKey);
                 ((JToken)jsonItems[key]).WriteTo(jsonWriter);
             }
             jsonWriter.WriteEndObject();
