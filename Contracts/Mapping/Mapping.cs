@@ -103,12 +103,12 @@ namespace Contracts.Mapping
                 {
                     // Skips the 8 characters of "value": to start at the array.
                     index += 8;
-                    var str2 = str.Substring(index);
+                    var valueJson = str.Substring(index);
                     // Drops the final character, the closing brace of the outer object. This
                     // assumes "value" is the last property; otherwise the slice is not valid JSON
                     // and the catch returns empty.
-                    var dyn = Newtonsoft.Json.JsonConvert.DeserializeObject(str2.Substring(0, str2.Length - 1));
-                    return dyn.Dynamic_IEnumerable<GetModel>(Dynamic_NorneFenNavApiCommandsGetModelMap);
+                    var value = Newtonsoft.Json.JsonConvert.DeserializeObject(valueJson.Substring(0, valueJson.Length - 1));
+                    return value.Dynamic_IEnumerable<GetModel>(Dynamic_NorneFenNavApiCommandsGetModelMap);
 
                 }
             }
