@@ -37,8 +37,8 @@ namespace Contracts.Models.Mobile
                 try {
                     // First pass reads the type discriminator; the second pass deserializes into
                     // the resolved concrete type.
-                    var dynamicStepJson = JsonConvert.DeserializeObject<JobStepDetailListModel>(step);
-                    steps.Add((IJobStepDetail)JsonConvert.DeserializeObject(step, dynamicStepJson.ResolvedType));
+                    var baseStep = JsonConvert.DeserializeObject<JobStepDetailListModel>(step);
+                    steps.Add((IJobStepDetail)JsonConvert.DeserializeObject(step, baseStep.ResolvedType));
                 }
                 catch (Exception ex)
                 {
