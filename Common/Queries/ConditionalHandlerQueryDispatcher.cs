@@ -26,8 +26,7 @@ namespace Common.Queries
 
         private Task<bool> ConditionMet<TQ, TR>(TQ query)
         {
-            var callback = _conditionCallBack(query, typeof(TR));
-            return callback;
+            return _conditionCallBack(query, typeof(TR));
         }
         
         public TResult Dispatch<TQuery, TResult>(TQuery query) where TQuery : class, new()

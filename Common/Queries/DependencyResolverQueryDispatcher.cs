@@ -130,11 +130,10 @@ namespace Common.Queries
                     });
                     
                     var result = syncHandler.Handle(query);
-                    TResult finalResult = result;
 
                     EventDispatcher.RaiseEvent(GenericObjectFactory.Create(typeof(QueryDispatched<,>),
                         new[] {typeof(TQuery), typeof(TResult)},
-                        query, finalResult)
+                        query, result)
                     );
 
                     EventDispatcher.RaiseEvent(new QueryDispatched
@@ -201,11 +200,10 @@ namespace Common.Queries
                     });
 
                     var asyncResult = await asyncHandler.HandleAsync(query);
-                    TResult finalResult = asyncResult;
 
                     await EventDispatcher.RaiseEventAsync(GenericObjectFactory.Create(typeof(QueryDispatched<,>),
                         new[] {typeof(TQuery), typeof(TResult)},
-                        query, finalResult)
+                        query, asyncResult)
                     );
 
                     await EventDispatcher.RaiseEventAsync(new QueryDispatched
@@ -231,11 +229,10 @@ namespace Common.Queries
                     // The sync handler runs inline; wrapping it in Task.FromResult only adapts its
                     // result for await.
                     var result = await Task.FromResult(syncHandler.Handle(query));
-                    TResult finalResult = result;
 
                     await EventDispatcher.RaiseEventAsync(GenericObjectFactory.Create(typeof(QueryDispatched<,>),
                         new[] {typeof(TQuery), typeof(TResult)},
-                        query, finalResult)
+                        query, result)
                     );
 
                     await EventDispatcher.RaiseEventAsync(new QueryDispatched
