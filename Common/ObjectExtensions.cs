@@ -235,7 +235,7 @@ namespace Common
 
             try
             {
-                var converted = Convert.ChangeType(value, typeof(T));
+                Convert.ChangeType(value, typeof(T));
                 return true;
             }
             catch (System.Exception)

@@ -75,10 +75,9 @@ namespace Common {
             // Seconds are rounded to whole numbers only when formatString is null or empty.
             if (format.Has(TimeSpanFormat.Seconds))
                 list.Add(formatString.IsNullOrEmpty() ? Math.Round(seconds, 0) : seconds);
-            var vals = list.ToArray();
             return formatString == null
                 ? string.Join(":", list.Select(input => input.ToString("00.##")).ToArray())
-                : string.Format(formatString, vals.ToArray().Select(input => (object) input).ToArray());
+                : string.Format(formatString, list.Select(input => (object) input).ToArray());
         }
 
         /// <summary>

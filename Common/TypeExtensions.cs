@@ -87,11 +87,9 @@ namespace Common
                   from method in type.GetMethods( BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic )
                   select new { type, method };
 
-      var result = query.Where( a => a.method.IsDefined( typeof( ExtensionAttribute ), false ) )
+      return query.Where( a => a.method.IsDefined( typeof( ExtensionAttribute ), false ) )
                .Where( a => a.method.GetParameters()[0].ParameterType == extendedType )
                 .Select( a => a.method );
-
-      return result;
     }
 
     public static IEnumerable<MethodInfo> GetExtensionMethods( this System.Type extendedType, params Assembly[] assemblies )
@@ -133,15 +131,13 @@ namespace Common
 
     public static bool IsA( this System.Type type, System.Type baseType )
     {
-      System.Type checkType = type;
-
-      // will return true even if checkType is IList<Type> and baseType is IList<>
+      // will return true even if type is IList<Type> and baseType is IList<>
       if ( baseType.IsGenericTypeDefinition && type.GetParentTypes().Concat( new[] { type } ).Any( type1 => ( type1.IsGenericType || type1.IsGenericTypeDefinition ) && type1.GetGenericTypeDefinition() == baseType ) )
       {
         return true;
       }
 
-      return baseType.IsAssignableFrom( checkType );
+      return baseType.IsAssignableFrom( type );
     }
 
     public static IEnumerable<System.Type> GetParentTypes( this System.Type type )

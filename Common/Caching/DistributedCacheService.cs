@@ -101,8 +101,7 @@ namespace Common.Caching
         {
             if (instance != null)
             {
-                var key = typeof(R).FullName + ":" + Hash(JsonConvert.SerializeObject(instance));
-                return key;
+                return typeof(R).FullName + ":" + Hash(JsonConvert.SerializeObject(instance));
             }
             else
             {

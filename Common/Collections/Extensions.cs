@@ -339,8 +339,7 @@ namespace Common.Collections
             int thisIndex = list.IndexOf(item);
             // GetAtIndex handles the bounds, so the first item gets default(T) as its previous
             // item.
-            T result = list.GetAtIndex(thisIndex - 1);
-            return result;
+            return list.GetAtIndex(thisIndex - 1);
         }
 
         public static T GetNextItem<T>(this IEnumerable<T> items, T item)
@@ -349,8 +348,7 @@ namespace Common.Collections
             int thisIndex = list.IndexOf(item);
             // The last item gets default(T), since GetAtIndex rejects index Count; so does an item
             // not in the sequence.
-            T result = thisIndex < 0 ? default(T) : list.GetAtIndex(thisIndex + 1);
-            return result;
+            return thisIndex < 0 ? default(T) : list.GetAtIndex(thisIndex + 1);
         }
 
         public static T GetAtIndex<T>(this IEnumerable<T> items, int index)

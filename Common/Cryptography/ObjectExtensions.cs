@@ -39,8 +39,7 @@ namespace Common.Cryptography
             // The return value is unused; the digest is read from Hash afterwards.
             hashAlgorithm.ComputeHash(bytes);
             // Base64 of the digest, e.g. 32 bytes of SHA256 become 44 characters.
-            var hash = Convert.ToBase64String(hashAlgorithm.Hash);
-            return hash;
+            return Convert.ToBase64String(hashAlgorithm.Hash);
         }
 
         /// <summary>

@@ -12,11 +12,9 @@ namespace Common.Serialization
 
     public static byte[] AsBytes<T>( this T instance )
 		{
-			byte[] result;
 			var json = JsonConvert.SerializeObject(instance, Formatting.None, new JsonSerializerSettings
 			{ ReferenceLoopHandling = ReferenceLoopHandling.Ignore, TypeNameHandling = TypeNameHandling.All, TypeNameAssemblyFormatHandling = TypeNameAssemblyFormatHandling.Simple } );
-			result = Encoding.Default.GetBytes( json );
-			return result;
+			return Encoding.Default.GetBytes( json );
 		}
 
     public static T Deserialize<T>( this byte[] bytes )

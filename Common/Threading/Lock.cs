@@ -14,8 +14,7 @@ namespace Common.Threading
 
       private static LockDictionary Create()
       {
-        var buffer = new LockDictionary( new ConcurrentDictionary<string, SemaphoreSlim>() );
-        return buffer;
+        return new LockDictionary( new ConcurrentDictionary<string, SemaphoreSlim>() );
       }
 
       private static readonly System.Lazy<LockDictionary> lazy =
