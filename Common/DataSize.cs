@@ -93,7 +93,7 @@ namespace Common
             {
                 // The divisor is 8 * 1024^4 bits per terabyte, so the units are binary (1 TB =
                 // 1024 GB).
-                return bits/Convert.ToDouble(8d*1024*1024*1024*1024);
+                return bits / (8d * 1024 * 1024 * 1024 * 1024);
             }
         }
 
