@@ -171,11 +171,11 @@ namespace Common
         }
 
         // add all the inherited interface too
-        foreach ( System.Type inheerintGenericParent in type.BaseType.GetParentTypes() )
+        foreach ( System.Type inheritedParent in type.BaseType.GetParentTypes() )
         {
-          if ( !parentTypes.Contains( inheerintGenericParent ) )
+          if ( !parentTypes.Contains( inheritedParent ) )
           {
-            parentTypes.Add( inheerintGenericParent );
+            parentTypes.Add( inheritedParent );
           }
         }
       }

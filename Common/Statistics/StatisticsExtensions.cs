@@ -28,12 +28,12 @@ namespace Common.Statistics
 
       // Bucket size. Leave room for start and end data points
       double every = ( dataLength - 2 ) / ( (double) threshold - 2 );
-      int nextINdex = 0;
+      int nextIndex = 0;
       Tuple<double, double> maxAreaPoint = new Tuple<double, double>( 0, 0 );
       int maxAreaIndex = 0;
 
       #region Always add the first point
-      sampled.Add( data[nextINdex] );
+      sampled.Add( data[nextIndex] );
       #endregion
 
       for ( int i = 0; i < threshold - 2; i++ )
@@ -62,8 +62,8 @@ namespace Common.Statistics
         #endregion
 
         // Point a
-        double pointAx = data[nextINdex].Item1; 
-        double pointAy = data[nextINdex].Item2;
+        double pointAx = data[nextIndex].Item1; 
+        double pointAy = data[nextIndex].Item2;
         double maxArea = -1;
 
         #region Find point to add
@@ -81,7 +81,7 @@ namespace Common.Statistics
         #endregion
 
         sampled.Add( maxAreaPoint ); // Pick this point from the bucket
-        nextINdex = maxAreaIndex; // This is the 'a' that is added in the next iteration
+        nextIndex = maxAreaIndex; // This is the 'a' that is added in the next iteration
       }
 
       // Always add last
