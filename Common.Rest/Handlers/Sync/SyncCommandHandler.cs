@@ -200,7 +200,7 @@ namespace Common.Handlers.Sync
                 object[] pageItems = null;
 
                 var totalItems = new ArrayList();
-                var _started = DateTimeOffset.Now;
+                var started = DateTimeOffset.Now;
 
                 await NotifyAsync(command, "Syncing " + schedule.Name, schedule.RepositoryType);
 
@@ -320,8 +320,8 @@ namespace Common.Handlers.Sync
                 {
                     await NotifyAsync(command, "Completed " + schedule.Name + " Sync", schedule.ReturnType, savedCount, toSaveCount);
 
-                    await _eventDispatcher.RaiseEventAsync(SyncTypeCompleted.ForType(schedule.RepositoryType, _started, totalItems));
-                    await _eventDispatcher.RaiseEventAsync(new SyncTypeCompleted(schedule.RepositoryType, _started, totalItems));
+                    await _eventDispatcher.RaiseEventAsync(SyncTypeCompleted.ForType(schedule.RepositoryType, started, totalItems));
+                    await _eventDispatcher.RaiseEventAsync(new SyncTypeCompleted(schedule.RepositoryType, started, totalItems));
                 }
             }
 
