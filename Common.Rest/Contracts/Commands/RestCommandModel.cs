@@ -57,8 +57,7 @@ namespace Common.Contracts.Commands
                 var toJson = JsonConvert.SerializeObject(CommandInstance, new JsonSerializerSettings() { ReferenceLoopHandling = ReferenceLoopHandling.Serialize });
                 // CommandType must be a name Type.GetType can load, such as an assembly-qualified
                 // name, or this throws.
-                var json = JsonConvert.DeserializeObject(toJson, Type.GetType(CommandType));
-                return json;
+                return JsonConvert.DeserializeObject(toJson, Type.GetType(CommandType));
             }
             else
             {

@@ -114,8 +114,7 @@ namespace Common.Contracts.Sync
 
             // Arguments follow the generic constructor order (started, saved), not the base order
             // that puts type first.
-            var instance = Activator.CreateInstance(gType, new object[] { started, ofType });
-            return instance;
+            return Activator.CreateInstance(gType, new object[] { started, ofType });
         }
     }
 
@@ -144,8 +143,7 @@ namespace Common.Contracts.Sync
 
         public static object ForType(DateTimeOffset started, ICollection<T> saved)
         {
-            var instance = Activator.CreateInstance(typeof(SyncTypeCompleted<>).MakeGenericType(typeof(T)), new object[] { started, saved });
-            return instance;
+            return Activator.CreateInstance(typeof(SyncTypeCompleted<>).MakeGenericType(typeof(T)), new object[] { started, saved });
         }
     }
 
@@ -187,8 +185,7 @@ namespace Common.Contracts.Sync
                 ofType.Add(Convert.ChangeType(item, type));
             }
 
-            var instance = Activator.CreateInstance(gType, new object[] { ofType });
-            return instance;
+            return Activator.CreateInstance(gType, new object[] { ofType });
         }
     }
 
@@ -216,8 +213,7 @@ namespace Common.Contracts.Sync
 
         public static object ForType(ICollection<T> saved)
         {
-            var instance = Activator.CreateInstance(typeof(SyncTypeDeleted<>).MakeGenericType(typeof(T)), new object[] { saved });
-            return instance;
+            return Activator.CreateInstance(typeof(SyncTypeDeleted<>).MakeGenericType(typeof(T)), new object[] { saved });
         }
     }
 
