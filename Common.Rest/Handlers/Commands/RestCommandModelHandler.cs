@@ -38,7 +38,6 @@ namespace Common.Handlers.Commands
         public async Task<ICommandResponse> ExecuteAsync(RestCommandModel command)
         {
             var validationResults = new List<IValidationResult>();
-            Exception exception = null;
 
             try
             {
@@ -61,8 +60,6 @@ namespace Common.Handlers.Commands
             }
             catch (Exception ex)
             {
-                exception = ex;
-
                 // ErrorCount is set to 0 before the handler runs so it can increment it.
                 if (!command.ErrorCount.HasValue)
                 {
@@ -74,7 +71,7 @@ namespace Common.Handlers.Commands
                 await _eventDispatcher.RaiseEventAsync(new RestCommandFailedEvent()
                 {
                     RestCommand = command,
-                    Exeption = exception
+                    Exeption = ex
                 });
 
                 // Rethrowing skips the save below, so any ErrorCount change made by the handler is
