@@ -32,9 +32,9 @@ namespace Common.Handlers.Commands
 
         public void HandleException(RestCommandModel command, Exception ex)
         {
-            var All = ex.GetAllExceptions();
+            var exceptions = ex.GetAllExceptions();
 
-            var exTypes = All.Select(t => new { type = t.GetType(), exception = t });
+            var exTypes = exceptions.Select(t => new { type = t.GetType(), exception = t });
 
             // A key is first matched by exact type. Its predicate is then applied to the
             // exceptions of that type in the chain.

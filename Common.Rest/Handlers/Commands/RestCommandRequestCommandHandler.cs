@@ -191,10 +191,10 @@ namespace Common.Handlers.Commands
 
                     // Otherwise, the code is BadRequest,
                     // we are dealing with validation issues.
-                    var notAnon = new { Message = "", ModelState = new Dictionary<string, string[]>() };
+                    var template = new { Message = "", ModelState = new Dictionary<string, string[]>() };
                     // First tries the {Message, ModelState} body shape; a body of plain
                     // field-to-errors map falls to the else branch.
-                    var anon = Newtonsoft.Json.JsonConvert.DeserializeAnonymousType(serviceException.Content, notAnon);
+                    var anon = Newtonsoft.Json.JsonConvert.DeserializeAnonymousType(serviceException.Content, template);
 
                     if (anon.ModelState.AnyAndNotNull())
                     {
