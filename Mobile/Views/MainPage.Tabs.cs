@@ -343,7 +343,7 @@ namespace Mobile.Views
         }
 
         /// <summary>
-        /// The job-action rows come from the templates built in code (MainPage.5 and .6); an
+        /// The job-action rows come from the templates built in code (MainPage.JobActionsControlTemplates.cs and MainPage.JobActionsDataTemplates.cs); an
         /// in-progress job gets Continue and Cancel as on the Launch tab, a rejected one no
         /// actions. The job card and the in-progress details are the XAML templates of MainPage.xaml.
         /// </summary>
