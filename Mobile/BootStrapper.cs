@@ -107,8 +107,7 @@ namespace Mobile
                     if (!string.IsNullOrWhiteSpace(message))
                         await this.DisplayAlert("Permission", message, "Ok");
 
-                    var status = await Permissions.RequestAsync<TPermission>();
-                    return status;
+                    return await Permissions.RequestAsync<TPermission>();
                 }
                 return PermissionStatus.Granted;
             });

@@ -63,7 +63,7 @@ namespace Mobile.Views
             // and SuccessColor. Those entries must already exist when the page is constructed,
             // otherwise the lookup throws. Keys here are read by name elsewhere, so renaming one
             // means renaming every lookup.
-            var resources = new ResourceDictionary
+            return new ResourceDictionary
             {
                 { "EnumToStringConverter",                  new Converters.EnumToStringConverter() },
                 { "JobStatusToBackgroundColorConverter",    new Converters.JobStatusToBackgroundColorConverter() },
@@ -102,7 +102,6 @@ namespace Mobile.Views
                 { "RejectedJobActionsControlTemplate",   new ControlTemplate(LoadRejectedJobActionsControlTemplate) },
                 { "JobDataTemplate",                     new DataTemplate(LoadJobDataTemplate) }
             };
-            return resources;
         }
 
         /// <summary>

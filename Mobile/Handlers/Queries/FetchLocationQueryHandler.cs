@@ -69,9 +69,8 @@ namespace Mobile.Handlers.Queries
 
             // Splits on the single comma written above, parsing with the same invariant culture
             // that formatted it.
-            var x = new Position(double.Parse(result.Split(',')[0], System.Globalization.CultureInfo.InvariantCulture),
+            return new Position(double.Parse(result.Split(',')[0], System.Globalization.CultureInfo.InvariantCulture),
                         double.Parse(result.Split(',')[1], System.Globalization.CultureInfo.InvariantCulture));
-            return x;
         }
     }
 }
