@@ -51,8 +51,8 @@ namespace Mobile
             {
                 return null;
             }
-            var exits = Exists(typeof(T));
-            if (!exits)
+            var exists = Exists(typeof(T));
+            if (!exists)
             {
                 return null;
             }
@@ -66,7 +66,7 @@ namespace Mobile
                 // Any failure, including one from a transient error during construction, marks the
                 // type as permanently unresolvable.
                 unResolvableSingles.Add(typeof(T));
-                return (T) default(T);
+                return default(T);
             }
         }
 
@@ -76,8 +76,8 @@ namespace Mobile
             {
                 return null;
             }
-            var exits = Exists(type);
-            if (!exits)
+            var exists = Exists(type);
+            if (!exists)
             {
                 return null;
             }
@@ -101,8 +101,8 @@ namespace Mobile
             {
                 return new object[0];
             }
-            var exits = Exists(type);
-            if (!exits)
+            var exists = Exists(type);
+            if (!exists)
             {
                return new object[0];
             }
@@ -126,8 +126,8 @@ namespace Mobile
             {
               return   new T[0];
             }
-            var exits = Exists(typeof(T));
-            if (!exits)
+            var exists = Exists(typeof(T));
+            if (!exists)
             {
                 return new T[0]; 
             }
