@@ -19,7 +19,7 @@ namespace Mobile.Converters
 
 			try
 			{
-				result = Enum.Parse(type, value.ToString());
+				result = Enum.Parse(type, value);
 			}
 			catch (Exception) { }
 
@@ -32,7 +32,7 @@ namespace Mobile.Converters
 		/// </summary>
 		private bool ArrayContains(object value, Array array, Func<object, string> comparer)
 		{
-			var isItDarkSideYet = false;
+			var contains = false;
 
 			if (value != null)
 			{
@@ -42,13 +42,13 @@ namespace Mobile.Converters
 				{
 					if (item != null && comparer.Invoke(item) == test)
 					{
-						isItDarkSideYet = true;
+						contains = true;
 						break;
 					}
 				}
 			}
 
-			return isItDarkSideYet;
+			return contains;
 		}
 
 		public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
@@ -57,12 +57,12 @@ namespace Mobile.Converters
 
 			if (value != null)
 			{
-				var o1Type = value.GetType();
+				var valueType = value.GetType();
 				// Non-enum values and non-array parameters always give false.
 				if (parameter != null && parameter.GetType().IsArray && parameter is Array array)
 				{
 					object parsed = null;
-					if (o1Type.IsEnum && TryParseEnumExact(o1Type, value.ToString(), out parsed))
+					if (valueType.IsEnum && TryParseEnumExact(valueType, value.ToString(), out parsed))
 					{
 						result = ArrayContains(parsed, array, o => o.ToString());
 					}

@@ -15,9 +15,9 @@ namespace Mobile.Converters
             int returnValue = 0;
             if (value != null)
             {
-                if (decimal.TryParse(value?.ToString(), out decimal decimalText))
+                if (decimal.TryParse(value?.ToString(), out decimal decimalValue))
                 {
-                    int.TryParse(decimalText.ToString("f0"), out returnValue);
+                    int.TryParse(decimalValue.ToString("f0"), out returnValue);
                 }
             }
 
