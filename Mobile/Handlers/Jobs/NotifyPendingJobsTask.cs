@@ -43,13 +43,13 @@ namespace Mobile.Handlers.Jobs
         {
             // Counts only the jobs on the first page returned by a default JobListQuery, not every
             // job.
-            var x = (await _queryDispatcher.DispatchAsync<JobListQuery, global::Common.Collections.Paged<JobModel>>(new JobListQuery())).Count(x => x.Status == JobStatus.New);
+            var newJobCount = (await _queryDispatcher.DispatchAsync<JobListQuery, global::Common.Collections.Paged<JobModel>>(new JobListQuery())).Count(x => x.Status == JobStatus.New);
             
             var notifications = new List<string>();
 
-            if(x > 0)
+            if(newJobCount > 0)
             { 
-                notifications.Add($"You have {x} new loads to action");
+                notifications.Add($"You have {newJobCount} new loads to action");
             }
 
             var msg = string.Join(Environment.NewLine, notifications.ToArray());
@@ -69,14 +69,14 @@ namespace Mobile.Handlers.Jobs
                 await _notifications.Send(new Notification()
                 {
                     Id = 11500,
-                    Title = $"{x} New Loads",
+                    Title = $"{newJobCount} New Loads",
                     Channel = "New Loads",
                     Android = new AndroidOptions()
                     {
                         UseBigTextStyle = true,
                         OnGoing = true
                     },
-                    BadgeCount = x,
+                    BadgeCount = newJobCount,
                     Message = msg
                 });
             }
