@@ -12,7 +12,7 @@ using System.Threading.Tasks;
 namespace Mobile.Handlers.Assistant.StepAutomation.StepNotifers
 {
     /// <summary>
-    /// Offers to mark a CargoFull step done by asking whether the container was offloaded.
+    /// Offers to mark a ContainerOffloaded step done by asking whether the container was offloaded.
     /// </summary>
     public class OffloadedAutomationNotifier : BaseStepAutomationNotifier
     {
@@ -20,7 +20,7 @@ namespace Mobile.Handlers.Assistant.StepAutomation.StepNotifers
         {
         }
         /// <summary>
-        /// Any CargoFull destination qualifies; unlike the en-route notifier there is no geofence
+        /// Any ContainerOffloaded destination qualifies; unlike the en-route notifier there is no geofence
         /// check.
         /// </summary>
         protected override async Task<bool> CanHandle(StepAutomationContext context)
