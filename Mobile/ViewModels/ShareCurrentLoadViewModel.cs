@@ -121,9 +121,9 @@ namespace Mobile.ViewModels
                     // Tare is reset for each step, so only a tare on the same step as the weight
                     // is added to it.
                     var tare = 0.0m;
-                    if (step is IJobStepDetailHasContainerNumber temp)
+                    if (step is IJobStepDetailHasContainerNumber containerStep)
                     {
-                        ContainerNumber = temp.ContainerNumber;
+                        ContainerNumber = containerStep.ContainerNumber;
                     }
 
                     if (step is IJobStepDetailHasSealNumber seal)
@@ -153,17 +153,17 @@ namespace Mobile.ViewModels
         {
             var command = new SendShareLoadInfoCommand
             {
-                Recipient = Recipient?.ToString(),
+                Recipient = Recipient,
                 DateTime = DateTime.Now,
-                Driver = Driver?.ToString(),
-                BookingRef = Job.BookingRef?.ToString(),
-                ContainerNumber = ContainerNumber?.ToString(),
+                Driver = Driver,
+                BookingRef = Job.BookingRef,
+                ContainerNumber = ContainerNumber,
                 TotalWeight = TotalWeight,
-                PortOfDischarge = Job.PortOfDischarge?.ToString(),
-                VesselName = Job.VesselName?.ToString(),
-                SealNumber = SealNumber?.ToString(),
-                CurrentStatus = CurrentStatus?.ToString(),
-                Comment = Comment?.ToString(),
+                PortOfDischarge = Job.PortOfDischarge,
+                VesselName = Job.VesselName,
+                SealNumber = SealNumber,
+                CurrentStatus = CurrentStatus,
+                Comment = Comment,
             };
             
             // This event is raised before validation, so it fires even when the command is then
