@@ -294,11 +294,11 @@ namespace Mobile.ViewModels
                         HasGpsCoordinates = true;
                     } 
 
-                    if (jobStepDetail is IJobStepDetailHasSealNumber ha)
+                    if (jobStepDetail is IJobStepDetailHasSealNumber withSealNumber)
                     { 
                         HasSealNumber= true;
-                        SealNumber= ha.SealNumber;
-                        ConfirmSealNumber = ha.ConfirmSealNumber;
+                        SealNumber= withSealNumber.SealNumber;
+                        ConfirmSealNumber = withSealNumber.ConfirmSealNumber;
                     }
                     if (jobStepDetail is IJobStepDetailHasTare)
                     {
@@ -413,9 +413,9 @@ namespace Mobile.ViewModels
                 Step.Comment = $"{detail.ContainerNumber}, {detail.SealNumber}, {detail.Tare}, {detail.TemperatureRecordingDevice}";
             }
 
-            if (Step is WeightCaptureJobStepDetailModel detail2)
+            if (Step is WeightCaptureJobStepDetailModel weightDetail)
             {
-                Step.Comment = $"{detail2.Tare}, {detail2.WeightExcludingContainer}";
+                Step.Comment = $"{weightDetail.Tare}, {weightDetail.WeightExcludingContainer}";
             }
             Step.Comment = MakeFullComment((Step.Comment ?? "").Trim());
 

@@ -365,9 +365,9 @@ namespace Mobile.ViewModels
             await NavigateTo(new StepChecklistPage(InProgressJob));
         }
 
-        private async void NavigateToCompletedJobDetailPage(JobModel completedJobListModel)
+        private async void NavigateToCompletedJobDetailPage(JobModel completedJob)
         {
-            await NavigateTo(new CompletedJobDetailPage(completedJobListModel));
+            await NavigateTo(new CompletedJobDetailPage(completedJob));
         }
 
         private async void NavigateToSyncPage()

@@ -217,8 +217,8 @@ namespace Mobile.ViewModels
 
                     // Snapshot of the account, the background query job, the hardware, the battery
                     // and the network at the time of sending.
-                    using (var networkJsonFile = archive.CreateEntry("device.json").Open())
-                    using (var sw = new StreamWriter(networkJsonFile))
+                    using (var deviceJson = archive.CreateEntry("device.json").Open())
+                    using (var sw = new StreamWriter(deviceJson))
                     {
                         sw.Write(JsonConvert.SerializeObject(new
                         {
