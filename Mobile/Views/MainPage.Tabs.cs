@@ -63,7 +63,7 @@ namespace Mobile.Views
             // and SuccessColor. Those entries must already exist when the page is constructed,
             // otherwise the lookup throws. Keys here are read by name elsewhere, so renaming one
             // means renaming every lookup.
-            var resources = new ResourceDictionary
+            return new ResourceDictionary
             {
                 { "EnumToStringConverter",                  new Converters.EnumToStringConverter() },
                 { "JobStatusToBackgroundColorConverter",    new Converters.JobStatusToBackgroundColorConverter() },
@@ -102,7 +102,6 @@ namespace Mobile.Views
                 { "RejectedJobActionsControlTemplate",   new ControlTemplate(LoadRejectedJobActionsControlTemplate) },
                 { "JobDataTemplate",                     new DataTemplate(LoadJobDataTemplate) }
             };
-            return resources;
         }
 
         /// <summary>
@@ -343,7 +342,7 @@ namespace Mobile.Views
         }
 
         /// <summary>
-        /// The job-action rows come from the templates built in code (MainPage.5 and .6); an
+        /// The job-action rows come from the templates built in code (MainPage.JobActionsControlTemplates.cs and MainPage.JobActionsDataTemplates.cs); an
         /// in-progress job gets Continue and Cancel as on the Launch tab, a rejected one no
         /// actions. The job card and the in-progress details are the XAML templates of MainPage.xaml.
         /// </summary>
