@@ -59,6 +59,7 @@ namespace Tests.Mobile
             app.Type("answer Ok");
 
             Assert.True(app.Process.WaitForExit(30000), "the app went on after the refusal");
+            app.Process.WaitForExit(); // lets the redirected output drain before it is read
             Assert.Equal(1, app.Process.ExitCode);
             Assert.True(app.Shows("-- the app has ended"));
             Assert.False(File.Exists(Path.Combine(data, "secure-storage.json")), "the app signed in");
